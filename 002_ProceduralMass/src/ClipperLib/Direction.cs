@@ -1,0 +1,6 @@
+namespace ClipperLib {
+    internal enum Direction {
+        dRightToLeft,
+        dLeftToRight
+    };
+}

@@ -1,0 +1,8 @@
+namespace ClipperLib {
+    public enum JoinType
+    {
+        jtSquare,
+        jtRound,
+        jtMiter
+    };
+}

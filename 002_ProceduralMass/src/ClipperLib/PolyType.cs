@@ -1,0 +1,3 @@
+namespace ClipperLib {
+    public enum PolyType : int { ptSubject, ptClip }
+}

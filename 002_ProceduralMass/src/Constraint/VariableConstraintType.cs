@@ -1,0 +1,12 @@
+namespace ProceduralMass.Constraint
+{
+    public enum VariableConstraintType
+    {
+        Parallel,
+        Orthogonal,
+        KeepSide,
+        Alignment,
+        SameSize,
+        Symmetry
+    }
+}

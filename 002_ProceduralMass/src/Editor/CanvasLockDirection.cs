@@ -1,0 +1,11 @@
+namespace ProceduralMass.Editor
+{
+    public enum CanvasLockDirection
+    {
+        All,
+        HorizontalWorld,
+        VerticalWorld,
+        HorizontalLocal,
+        VerticalLocal
+    }
+}

@@ -1,0 +1,9 @@
+namespace ProceduralMass.Editor
+{
+    public enum CanvasMode
+    {
+        Normal,
+        Edit,
+        RefEdit
+    }
+}

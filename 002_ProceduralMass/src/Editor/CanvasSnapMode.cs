@@ -1,0 +1,10 @@
+namespace ProceduralMass.Editor
+{
+    public enum CanvasSnapMode
+    {
+        None,
+        Grid,
+        Point,
+        Line
+    }
+}

@@ -1,0 +1,171 @@
+using System;
+using System.Drawing;
+using ProceduralMass.Common;
+
+namespace ProceduralMass.Utility.Geometry
+{
+    /// <summary>
+    /// [PROCEDURAL] Test intersection between two shapes.
+    /// </summary>
+    public static class IntersectionTest
+    {
+        #region Definitions
+
+        /// <summary>
+        /// Types of the test shapes.
+        /// </summary>
+        public enum ShapeType
+        {
+            /// <summary>
+            /// The vertices of the polygons must be CCW.
+            /// </summary>
+            ConvexPolygon,
+            Circle,
+            CircleSector,
+        }
+        #endregion
+
+        #region Intersections of convex shapes
+
+        /// <summary>
+        /// Do two polygons intersect?
+        /// The vertices should be in CCW sequence. The polygons should be convex.
+        /// Boundaries that only touch do not count as intersecting.
+        /// </summary>
+        public static bool IntersectionConvexPolygonConvexPolygon(PointF[] shape1, PointF[] shape2)
+        {
+            // If there is a separating line between the two polygons, they are separable.
+            for (int i = 0; i < shape1.Length; i++)
+            {
+                PointF p = shape1[i];
+                PointF q = shape1[(i + 1) % shape1.Length];
+                float dx = q.X - p.X;
+                float dy = q.Y - p.Y;
+                PointF t = shape1[(i + 2) % shape1.Length];
+                // The side on which the next vertex lies marks the inner side of edge p→q. It is
+                // used instead of relying on CCW order, and a degenerate edge gives false.
+                bool sign = -(t.X - p.X) * dy + (t.Y - p.Y) * dx > 0;
+
+                bool separable = true;
+
+                for (int j = 0; j < shape2.Length; j++)
+                {
+                    float v = -(shape2[j].X - p.X) * dy + (shape2[j].Y - p.Y) * dx;
+
+                    // Odd sign means separable.
+                    if (!sign || v > Settings.NumericThreshold)
+                    {
+                        if (sign || v < -Settings.NumericThreshold)
+                        {
+                            separable = false;
+                            break;
+                        }
+                    }
+                }
+
+                // Separating line found. They are not intersecting.
+                if (separable) return false;
+            }
+
+            // The same test is run with the edges of the second polygon. For convex shapes, the
+            // edges of both polygons are enough candidate separating lines.
+            for (int i = 0; i < shape2.Length; i++)
+            {
+                PointF p = shape2[i];
+                PointF q = shape2[(i + 1) % shape2.Length];
+                float dx = q.X - p.X;
+                float dy = q.Y - p.Y;
+                PointF t = shape2[(i + 2) % shape2.Length];
+                bool sign = -(t.X - p.X) * dy + (t.Y - p.Y) * dx > 0;
+
+                bool separable = true;
+
+                for (int j = 0; j < shape1.Length; j++)
+                {
+                    float v = -(shape1[j].X - p.X) * dy + (shape1[j].Y - p.Y) * dx;
+
+                    if (!sign || v > Settings.NumericThreshold)
+                    {
+                        if (sign || v < -Settings.NumericThreshold)
+                        {
+                            separable = false;
+                            break;
+                        }
+                    }
+                }
+
+                // Separating line found. They are not intersecting.
+                if (separable) return false;
+            }
+
+            // No separating line found. They are intersecting.
+            return true;
+        }
+
+        /// <summary>
+        /// Do a circle and a polygon intersect?
+        /// The vertices should be in CCW sequence. The polygon should be convex.
+        /// Boundaries that only touch do not count as intersecting.
+        /// </summary>
+        public static bool IntersectionCircleConvexPolygon(PointF center1, float radius1, PointF[] shape2)
+        {
+            for (int i = 0; i < shape2.Length; i++)
+            {
+                PointF p = shape2[i];
+                PointF q = shape2[(i + 1) % shape2.Length];
+                float dx = q.X - p.X;
+                float dy = q.Y - p.Y;
+
+                // Distance between the center of the circle and the line
+                float lenl = (float)Math.Sqrt(dx * dx + dy * dy);
+                // This is the perpendicular distance from the centre to the infinite line through
+                // the edge. A zero-length edge makes lenl zero and gives NaN or infinity.
+                float dis = Math.Abs(-(center1.X - p.X) * dy + (center1.Y - p.Y) * dx) / lenl;
+                // A distance equal to the radius is tangency, which does not count as
+                // intersecting.
+                if (dis >= radius1) continue;
+
+                // If the distance is less than the radius of the circle. There is a chord.
+                // Is the chord point is between the vertices?
+                float lenp = ((center1.X - p.X) * dx + (center1.Y - p.Y) * dy) / lenl;
+                float lenq = ((center1.X - q.X) * dx + (center1.Y - q.Y) * dy) / lenl;
+                if ((lenp >= -Settings.NumericThreshold && lenq >= -Settings.NumericThreshold) ||
+                   (lenp <= Settings.NumericThreshold && lenq <= Settings.NumericThreshold))
+                {
+                    continue;
+                }
+
+                // If the chord point is between the vertices, then the circle intersects the polygon.
+                return true;
+            }
+
+            // Only edges are tested. A circle lying wholly inside the polygon, or a polygon lying
+            // wholly inside the circle, returns false.
+            return false;
+        }
+
+        #endregion
+
+        #region Intersection of circles
+
+        /// <summary>
+        /// Do two circles intersect?
+        /// Boundaries that only touch do not count as intersecting.
+        /// </summary>
+        public static bool IntersectionCircleCircle(PointF center1, float radius1, PointF center2, float radius2)
+        {
+            // If the two circles do not intersect.
+            float dx = center2.X - center1.X;
+            float dy = center2.Y - center1.Y;
+            // The threshold widens the "apart" case, so circles that touch or nearly touch are
+            // reported as not intersecting.
+            if (radius1 + radius2 <= Math.Sqrt(dx * dx + dy * dy) + Settings.NumericThreshold)
+                return false;
+
+            return true;
+        }
+
+        #endregion
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace ProceduralMass.Variation
+{
+    public enum ShapeEdgeType
+    {
+        Neighbor,
+        OnTop
+    }
+}

@@ -1,0 +1,9 @@
+namespace ProceduralMass.Variation
+{
+    public enum ShapeSiteType
+    {
+        Side,
+        Top,
+        Bottom
+    }
+}

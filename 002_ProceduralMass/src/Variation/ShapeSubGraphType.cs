@@ -1,0 +1,10 @@
+namespace ProceduralMass.Variation
+{
+    public enum ShapeSubGraphType
+    {
+        None,
+        Route,
+        Loop,
+        Tree
+    }
+}
