@@ -32,13 +32,13 @@ namespace ProceduralMass.Matlab {
         // below cut off the file name.
         string path = executingAssembly.Location;
 
-        // The folder is taken as everything before the last backslash, so this split works only on
-        // a Windows-style location. For example, "C:\app\Solver.dll" has length 17 and its last
-        // backslash at index 6, so the next line removes 11 characters and leaves "C:\app" with no
+        // The folder is taken as everything before the last directory separator of the platform
+        // ('\' on Windows, '/' elsewhere). For example, "C:\app\Solver.dll" has length 17 and its last
+        // separator at index 6, so the next line removes 11 characters and leaves "C:\app" with no
         // trailing separator.
-        int lastDelimiter = path.LastIndexOf(@"\");
+        int lastDelimiter = path.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
 
-        // This cuts from the backslash itself to the end of the string, which is path.Length -
+        // This cuts from the separator itself to the end of the string, which is path.Length -
         // lastDelimiter characters starting at lastDelimiter. The separator is dropped along with
         // the file name.
         path = path.Remove(lastDelimiter, (path.Length - lastDelimiter));

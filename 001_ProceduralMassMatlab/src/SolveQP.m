@@ -1,0 +1,32 @@
+function [x, fval, exitflag] = SolveQP(X0, OP, OQ, IQ, IR, II, EQ, ER, EI)
+% SolveQP  Minimises 1/2*x'*OP*x + OQ*x subject to
+%   IQ{k}*x(II{k}) + IR{k} <= 0  and  EQ{k}*x(EI{k}) + ER{k} = 0,
+% with 1-by-k cells of coefficient rows, constants and 1-based (int32) indices.
+% x is a cell of scalars, one per variable; exitflag is 1 when solved, 0 when the
+% iteration limit stopped it, -2 when the constraints are infeasible, -3 otherwise.
+n = numel(X0);
+[Ain, bin] = Assemble(IQ, IR, II, n);
+[Aeq, beq] = Assemble(EQ, ER, EI, n);
+[xs, fval, info] = qp(X0(:), OP, OQ(:), Aeq, beq, [], [], [], Ain, bin);
+switch info.info
+  case {0, 1}
+    exitflag = 1;
+  case 3
+    exitflag = 0;
+  case 6
+    exitflag = -2;
+  otherwise
+    exitflag = -3;
+end
+x = num2cell(xs');
+end
+
+function [A, b] = Assemble(Q, R, I, n)
+% Rows A*x and right sides b of the constraints Q{k}*x(I{k}) + R{k} (compared with 0).
+A = zeros(numel(Q), n);
+b = zeros(numel(Q), 1);
+for k = 1:numel(Q)
+  A(k, :) = accumarray(double(I{k}(:)), Q{k}(:), [n 1])';
+  b(k) = -R{k};
+end
+end
