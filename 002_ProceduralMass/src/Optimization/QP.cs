@@ -126,7 +126,7 @@ namespace ProceduralMass.Optimization
         public List<int> IIndices = new List<int>();
         public List<int> EIndices = new List<int>();
 
-        public void AddConstraint(LinearConstraint constraint, int[] variableIndices)
+        public void AddConstraint(LinearConstraint constraint, params int[] variableIndices)
         {
             // Each constraint's local variable i maps to the global index variableIndices[i]. The
             // array is copied so the caller can reuse its buffer.
