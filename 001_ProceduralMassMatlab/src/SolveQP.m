@@ -8,15 +8,17 @@ n = numel(X0);
 [Ain, bin] = Assemble(IQ, IR, II, n);
 [Aeq, beq] = Assemble(EQ, ER, EI, n);
 [xs, fval, info] = qp(X0(:), OP, OQ(:), Aeq, beq, [], [], [], Ain, bin);
-switch info.info
-  case {0, 1}
-    exitflag = 1;
-  case 3
-    exitflag = 0;
-  case 6
-    exitflag = -2;
-  otherwise
-    exitflag = -3;
+% qp misses some infeasible problems (with a single inequality its feasibility test always
+% passes), so the constraints are checked at the point it returns.
+violation = max([0; Ain * xs - bin; abs(Aeq * xs - beq)]);
+if violation > 1e-6 || info.info == 6
+  exitflag = -2;
+elseif info.info == 0 || info.info == 1
+  exitflag = 1;
+elseif info.info == 3
+  exitflag = 0;
+else
+  exitflag = -3;
 end
 x = num2cell(xs');
 end
