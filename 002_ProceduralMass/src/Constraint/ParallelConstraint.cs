@@ -115,7 +115,7 @@ namespace ProceduralMass.Constraint
             var qc = new QuadraticConstraint(varArr.ToArray(), true);
             // The second entry is scaled by -1, so the form is Xl1·Yl2 − Xl2·Yl1. It is zero
             // exactly when the two (Xl, Yl) pairs are proportional.
-            AddMatrixValue(qc.P, "Xl", Shape1, Line1Index, "Yl", Shape2, Line2Index);
+            AddMatrixValue(qc.P, "Xl", Shape1, Line1Index, "Yl", Shape2, Line2Index, 1);
             AddMatrixValue(qc.P, "Xl",Shape2,Line2Index,"Yl", Shape1, Line1Index, -1);
 
             result.Add(qc);

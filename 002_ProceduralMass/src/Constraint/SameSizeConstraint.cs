@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Xml;
 using ProceduralMass.Mass;
-using ProceduralMass.ThreeDVisionary;
 using ProceduralMass.UI;
 using ProceduralMass.Optimization;
 

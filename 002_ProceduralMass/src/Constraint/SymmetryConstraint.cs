@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml;
 using ProceduralMass.Optimization;
 using ProceduralMass.Mass;
-using P = ProceduralMass.MassVariation.Properties.Resources;
 using ProceduralMass.Utility;
 using System.Drawing;
 using ProceduralMass.UI;

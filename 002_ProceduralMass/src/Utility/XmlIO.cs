@@ -5,10 +5,10 @@ using System.Drawing;
 
 namespace ProceduralMass.Utility
 {
-	public class XmlIO
+	public static class XmlIO
 	{
 		// Common Attributes
-		public static void SetAttribute(XmlNode xmlNode, XmlDocument xmlDoc, string attrName, object value)
+		public static void SetAttribute(this XmlNode xmlNode, XmlDocument xmlDoc, string attrName, object value)
 		{
 			// Append replaces an attribute with the same name, so calling this twice on one node
 			// leaves only one attribute.
@@ -19,26 +19,26 @@ namespace ProceduralMass.Utility
 		/// A missing attribute throws FormatException. The overloads below return false or a
 		/// default instead.
 		/// </summary>
-		public static string GetAttribute(XmlNode xmlNode, string attrName)
+		public static string GetAttribute(this XmlNode xmlNode, string attrName)
 		{
 			if (xmlNode.Attributes[attrName] == null)
 				throw new FormatException();
 			return xmlNode.Attributes[attrName].Value;
 		}
-		public static bool GetAttribute(XmlNode xmlNode, string attrName, ref string value)
+		public static bool GetAttribute(this XmlNode xmlNode, string attrName, ref string value)
 		{
 			if (xmlNode.Attributes[attrName] == null)
 				return false;
 			value = xmlNode.Attributes[attrName].Value;
 			return true;
 		}
-		public static string GetAttribute(XmlNode xmlNode, string attrName, object defaultValue)
+		public static string GetAttribute(this XmlNode xmlNode, string attrName, object defaultValue)
 		{
 			if (xmlNode.Attributes[attrName] == null)
 				return defaultValue.ToString();
 			return xmlNode.Attributes[attrName].Value;
 		}
-		public static int GetAttributeInt(XmlNode xmlNode, string attrName)
+		public static int GetAttributeInt(this XmlNode xmlNode, string attrName)
 		{
 			return int.Parse(GetAttribute(xmlNode, attrName));
 		}
@@ -46,7 +46,7 @@ namespace ProceduralMass.Utility
 		/// The default is used only when the attribute is absent. A value that is present but
 		/// malformed still throws from int.Parse.
 		/// </summary>
-		public static int GetAttributeInt(XmlNode xmlNode, string attrName, int defaultValue)
+		public static int GetAttributeInt(this XmlNode xmlNode, string attrName, int defaultValue)
 		{
 			string value = null;
 			if (GetAttribute(xmlNode, attrName, ref value))
@@ -54,7 +54,7 @@ namespace ProceduralMass.Utility
 			else
 				return defaultValue;
 		}
-		public static float GetAttributeFloat(XmlNode xmlNode, string attrName)
+		public static float GetAttributeFloat(this XmlNode xmlNode, string attrName)
 		{
 			return float.Parse(GetAttribute(xmlNode, attrName));
 		}
@@ -62,7 +62,7 @@ namespace ProceduralMass.Utility
 		/// float.Parse uses the current culture, so files written under a culture with a comma
 		/// decimal separator may not read back elsewhere.
 		/// </summary>
-		public static float GetAttributeFloat(XmlNode xmlNode, string attrName, float defaultValue)
+		public static float GetAttributeFloat(this XmlNode xmlNode, string attrName, float defaultValue)
 		{
 			string value = null;
 			if (GetAttribute(xmlNode, attrName, ref value))
@@ -70,11 +70,11 @@ namespace ProceduralMass.Utility
 			else
 				return defaultValue;
 		}
-		public static bool GetAttributeBool(XmlNode xmlNode, string attrName)
+		public static bool GetAttributeBool(this XmlNode xmlNode, string attrName)
 		{
 			return bool.Parse(GetAttribute(xmlNode, attrName));
 		}
-		public static bool GetAttributeBool(XmlNode xmlNode, string attrName, bool defaultValue)
+		public static bool GetAttributeBool(this XmlNode xmlNode, string attrName, bool defaultValue)
 		{
 			string value = null;
 			if (GetAttribute(xmlNode, attrName, ref value))

@@ -7,7 +7,6 @@ using ProceduralMass.Utility;
 using SlimDX;
 using ProceduralMass.UI;
 using ProceduralMass.Utility.Geometry;
-using ProceduralMass.Generation;
 using ProceduralMass.Optimization;
 
 namespace ProceduralMass.Mass.Shape

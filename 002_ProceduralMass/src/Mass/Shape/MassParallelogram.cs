@@ -481,7 +481,7 @@ namespace ProceduralMass.Mass.Shape
         {
             get
             {
-                return Base * Height;
+                return Base * Altitude;
             }
         }
 

@@ -423,7 +423,7 @@ namespace ProceduralMass.Mass.Shape
         {
             get
             {
-                return Base * Height / 2;
+                return Base * Altitude / 2;
             }
         }
         #endregion
