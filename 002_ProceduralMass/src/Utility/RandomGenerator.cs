@@ -18,7 +18,7 @@ namespace ProceduralMass.Utility
         /// Normal distribution function.
         /// </summary>
         /// <returns></returns>
-        private static double RandomNormal()
+        public static double RandomNormal()
         {
             double x1 = rand.NextDouble();
             double x2 = rand.NextDouble();

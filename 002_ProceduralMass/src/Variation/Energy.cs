@@ -1,7 +1,6 @@
 using ProceduralMass.Mass;
 using ProceduralMass.Optimization;
 using ProceduralMass.Utility.Geometry;
-using ShapeRandomGenerator;
 using System;
 using System.Collections.Generic;
 using System.IO;

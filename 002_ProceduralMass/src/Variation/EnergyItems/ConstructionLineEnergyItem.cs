@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using ProceduralMass.Common;
 using ProceduralMass.Mass;
 using ProceduralMass.Render;
-using ProceduralMass.Render.Shape;
 using ProceduralMass.Utility.Geometry;
 using SlimDX;
 

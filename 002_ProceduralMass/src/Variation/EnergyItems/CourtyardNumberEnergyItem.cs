@@ -1,5 +1,4 @@
 using ProceduralMass.Mass;
-using SimulatedAnnealing;
 
 namespace ProceduralMass.Variation.EnergyItems {
 	public class CourtyardNumberEnergyItem : EnergyItem {

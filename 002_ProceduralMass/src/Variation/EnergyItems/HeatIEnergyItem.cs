@@ -2,12 +2,10 @@ using System;
 using System.Linq;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
-using SlimDX.Direct3D9;
 using SlimDX;
 using ProceduralMass.Mass;
 using ProceduralMass.Utility;
 using ProceduralMass.Utility.Geometry;
-using ProceduralMass.Utility.ImageProc;
 
 namespace ProceduralMass.Variation.EnergyItems
 {

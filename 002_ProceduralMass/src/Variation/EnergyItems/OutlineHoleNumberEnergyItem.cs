@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using ProceduralMass.Mass;
 using ProceduralMass.Utility;
 using ProceduralMass.Utility.Geometry;
-using ProceduralMass.Utility.ImageProc;
 
 namespace ProceduralMass.Variation.EnergyItems
 {

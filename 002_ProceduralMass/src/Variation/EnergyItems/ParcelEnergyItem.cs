@@ -3,7 +3,6 @@ using System.Drawing.Imaging;
 using ProceduralMass.Mass;
 using ProceduralMass.Utility;
 using ProceduralMass.Utility.Geometry;
-using ProceduralMass.Utility.ImageProc;
 
 namespace ProceduralMass.Variation.EnergyItems
 {

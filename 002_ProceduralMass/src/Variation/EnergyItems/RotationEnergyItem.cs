@@ -1,6 +1,6 @@
 using System;
 using ProceduralMass.Mass;
-using SimulatedAnnealing;
+using static ProceduralMass.Variation.SimulatedAnnealing;
 using ProceduralMass.Common;
 
 namespace ProceduralMass.Variation.EnergyItems {
@@ -24,7 +24,7 @@ namespace ProceduralMass.Variation.EnergyItems {
 				bool findMatch = false;
 				foreach (MassLine line in parcel.Lines) {
 					double dif = Math.Abs(shape.Rotation - line.Dir);
-					double dist = Math.Abs(dif - ((int)(dif / Math.PI * 2 + 0.5) * Math.PI));
+					double dist = Math.Abs(dif - ((int)(dif / Math.PI * 2 + 0.5) * Math.PI / 2));
 					if (dist < Settings.NumericAngleThreshold) {
 						// Perpendicular distance from the shape's position to the parcel line.
 						float shapeDist = Math.Abs(-(shape.X - line.Point1.X) * (float)Math.Sin(line.Dir) + (shape.Y - line.Point1.Y) * (float)Math.Cos(line.Dir));

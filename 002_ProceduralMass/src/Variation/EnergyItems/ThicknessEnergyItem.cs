@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ILNumerics;
-using ILNumerics.BuiltInFunctions;
 using ProceduralMass.Common;
 using ProceduralMass.Mass;
 using ProceduralMass.Mass.Shape;
 using ProceduralMass.Variation.VariationItems;
-using ProceduralMass.Interface;
 
 namespace ProceduralMass.Variation.EnergyItems
 {

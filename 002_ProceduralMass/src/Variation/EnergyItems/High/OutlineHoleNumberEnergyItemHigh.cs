@@ -1,5 +1,4 @@
 using ProceduralMass.Variation.EnergyItems;
-using ProceduralMass.Interface;
 
 namespace ProceduralMass.Variation.EnergyItems.High
 {

@@ -1,5 +1,3 @@
-using ProceduralMass.Variation.VariationItems.High;
-using ProceduralMass.Interface;
 
 namespace ProceduralMass.Variation.EnergyItems.High
 {

@@ -1,0 +1,154 @@
+using System;
+using System.Linq;
+using System.Xml;
+using ProceduralMass.Mass;
+using ProceduralMass.Mass.Shape;
+using ProceduralMass.Utility;
+using ProceduralMass.Variation;
+using ProceduralMass.Variation.EnergyItems;
+using ProceduralMass.Variation.EnergyItems.High;
+using Xunit;
+
+namespace ProceduralMass.Tests
+{
+    public class VariationEngineTests
+    {
+        internal static Parcel RectParcel(float w, float h)
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml(string.Format("<Parcel><Vertex X=\"0\" Y=\"0\" IsStreet=\"true\"/><Vertex X=\"{0}\" Y=\"0\" IsStreet=\"true\"/>" +
+                "<Vertex X=\"{0}\" Y=\"{1}\" IsStreet=\"false\"/><Vertex X=\"0\" Y=\"{1}\" IsStreet=\"false\"/></Parcel>", w, h));
+            return Parcel.Load(doc.DocumentElement);
+        }
+
+        internal static MassRectangle Rect(float x0, float y0, float x1, float y1, int floors = 3)
+        {
+            return new MassRectangle { Size1 = x1 - x0, Size2 = y1 - y0, X = (x0 + x1) / 2, Y = (y0 + y1) / 2, Floors = floors, Height = floors };
+        }
+
+        internal static MassBuilding Building(params MassShape[] shapes)
+        {
+            var building = new MassBuilding();
+            foreach (var shape in shapes)
+            {
+                building.AddShape(shape);
+            }
+            return building;
+        }
+
+        // A U of three wings on a 6 x 4 parcel, covering 6 of its 24.
+        private static MassBuilding Sample()
+        {
+            return Building(Rect(1, 1, 5, 2), Rect(1, 2, 2, 3, 5), Rect(4, 2, 5, 3));
+        }
+
+        private static void Seed(SimulatedAnnealing sa, int seed)
+        {
+            MassShape.ResetID();
+            sa.rand = new Random(seed);
+            RandomGenerator.rand = new Random(seed + 1);
+        }
+
+        [Fact]
+        public void AnnealingAsFormMainSetsItUpGrowsABuildingInsideTheParcel()
+        {
+            var parcel = RectParcel(6, 4);
+            var sa = new SimulatedAnnealing();
+            Seed(sa, 7);
+            sa.SnapingThreshold = 0.1f;
+            var aei = new AreaEnergyItem { Weight = 1 };
+            sa.Energies.Add(new ShapeNumberEnergyItem { Weight = 1 });
+            sa.Energies.Add(new ParcelEnergyItem { Weight = 1 });
+            sa.Energies.Add(aei);
+            sa.Energies.Add(new HeightEnergyItem { Weight = 0.2f });
+            sa.SetSample(Sample(), parcel);
+            Assert.Equal(0.25f, aei.Ratio, 4);
+
+            MassBuilding mb = null;
+            for (int i = 0; i < 5 && mb == null; i++)
+            {
+                mb = sa.Generate(parcel);
+            }
+
+            Assert.NotNull(mb);
+            Assert.Equal(3, mb.Shapes.Count);
+            Assert.All(mb.Shapes, s => Assert.True(parcel.IsInside(s)));
+            Assert.All(mb.Shapes, s => Assert.InRange(s.Floors, 3, 5));
+        }
+
+        [Fact]
+        public void HighAndTimeVariantsCompleteShortRuns()
+        {
+            var parcel = RectParcel(6, 4);
+            // Two base wings and a twelve-floor tower.
+            var sample = Building(Rect(1, 1, 5, 2), Rect(1, 2, 2, 3), Rect(4, 2, 5, 3, 12));
+
+            var high = new SimulatedAnnealingHigh();
+            Seed(high, 3);
+            high.Energies.Add(new ShapeNumberEnergyItemHigh { Weight = 1 });
+            high.Energies.Add(new ParcelEnergyItemHigh { Weight = 1 });
+            high.Energies.Add(new HeightEnergyItemHigh { Weight = 0.2f });
+            var hrei = new HeightRatioEnergyItemHigh { Weight = 0.1f };
+            high.Energies.Add(hrei);
+            high.SetSample(sample, parcel);
+            Assert.True(hrei.Ratio > 0);
+            MassBuilding hb = null;
+            for (int i = 0; i < 5 && hb == null; i++)
+            {
+                hb = high.Generate(parcel);
+            }
+            Assert.NotNull(hb);
+            Assert.Equal(2, hb.Shapes.Count(s => s.Floors <= high.BaseMaxFloor));
+            Assert.Equal(1, hb.Shapes.Count(s => s.Floors > high.BaseMaxFloor));
+
+            var time = new SimulatedAnnealingTime { StopTime = 300 };
+            Seed(time, 5);
+            time.Energies.Add(new ShapeNumberEnergyItem { Weight = 1 });
+            time.Energies.Add(new ParcelEnergyItem { Weight = 1 });
+            time.SetSample(Sample(), parcel);
+            var tb = time.Generate(parcel);
+            Assert.NotNull(tb);
+            Assert.True(time.CalEnergy(tb, parcel) < 1);
+        }
+
+        [Fact]
+        public void CourtyardFinderFindsTheHoleOfARingAndTheOpenSideOfAU()
+        {
+            var ring = Building(Rect(0, 0, 6, 1), Rect(0, 5, 6, 6), Rect(0, 1, 1, 5), Rect(5, 1, 6, 5));
+            var courtyard = Assert.Single(CourtyardFinder.Find(ring));
+            Assert.True(courtyard.Item2);
+            Assert.Equal(4, courtyard.Item1.Count);
+            Assert.Equal(-16, Utility.Geometry.Area.CalArea(courtyard.Item1.ToArray()), 2);
+
+            Assert.Empty(CourtyardFinder.Find(Building(Rect(0, 0, 4, 2))));
+            Assert.Empty(CourtyardFinder.Find(Building(Rect(0, 0, 4, 1), Rect(0, 1, 1, 3))));   // an L has no courtyard
+
+            var open = Assert.Single(CourtyardFinder.Find(Sample()));
+            Assert.False(open.Item2);
+            Assert.Equal(4, open.Item1.Count);   // back wall and both inner sides
+            Assert.Equal(-2, Utility.Geometry.Area.CalArea(open.Item1.ToArray()), 2);
+        }
+
+        [Fact]
+        public void AreaEnergyGrowsAsCoverageLeavesTheSampleRatio()
+        {
+            var parcel = RectParcel(6, 4);
+            var aei = new AreaEnergyItem();
+            aei.SetSample(Sample(), parcel);
+            Assert.Equal(0.25f, aei.Ratio, 4);
+
+            SimulatedAnnealing.SpecialOperation op;
+            Func<float, float> energy = w => aei.Calculate(Building(Rect(0, 0, w, 2)), parcel, out op, new float[4]);
+            Assert.Equal(0, energy(3), 4);
+            Assert.True(energy(4) > 0);
+            Assert.True(energy(5) > energy(4));
+            Assert.True(energy(2) > 0);
+            Assert.True(energy(1) > energy(2));
+
+            aei.FixedRatio = true;
+            aei.Ratio = 0.5f;
+            aei.SetSample(Sample(), parcel);
+            Assert.Equal(0.5f, aei.Ratio);
+        }
+    }
+}
