@@ -148,7 +148,7 @@ namespace ProceduralMass
             thick.Building = sm;
             thick.GenerateExpression();
 
-            optimizer.Prepare(sm, -1);
+            optimizer.Prepare(sm, -1, 0);
             QP qp = optimizer.GenerateQP(sm, parcels[0]);
             List<LinearConstraint> cons = qp.Constraints;
             List<int[]> varInd = qp.VariableIndices;

@@ -4,10 +4,8 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using ProceduralMass.Common;
-using ProceduralMass.Neighbor;
 using ProceduralMass.Mass;
 using ProceduralMass.Mass.Shape;
-using ProceduralMass.Mass.Space;
 using ProceduralMass.Optimization;
 
 using MathWorks.MATLAB.NET.Arrays;

@@ -5,7 +5,7 @@ using ProceduralMass.Common;
 using ProceduralMass.Mass;
 using ProceduralMass.Mass.Shape;
 using ProceduralMass.Utility.Geometry;
-using ProceduralMass.Variation.Shadow;
+using static ProceduralMass.Variation.Shadow;
 
 namespace ProceduralMass.Variation
 {

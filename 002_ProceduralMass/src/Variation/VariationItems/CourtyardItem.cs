@@ -5,7 +5,6 @@ using System.Drawing;
 
 using ProceduralMass.Common;
 using ProceduralMass.Optimization;
-using ProceduralMass.Utility.Misc;
 using ProceduralMass.Mass;
 using ProceduralMass.Utility.Geometry;
 
