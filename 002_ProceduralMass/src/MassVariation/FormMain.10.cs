@@ -7,19 +7,14 @@ using System.Xml;
 using System.IO;
 using SlimDX;
 using D3DViewer;
-using ProceduralMass.FormHelpers;
 using ProceduralMass.Common;
 using ProceduralMass.Mass;
 using ProceduralMass.Editor;
-using ProceduralMass.Topology;
 using ProceduralMass.UI;
 using ProceduralMass.Utility;
 using ProceduralMass.Variation;
 using ProceduralMass.Variation.VariationItems;
-using ProceduralMass.Variation.VariationStrategies;
 using ProceduralMass.Variation.EnergyItems;
-using VVGeometry = ProceduralMass.Variation.VariationItems.Geometry;
-using BGeometry = ProceduralMass.Mass.Geometry;
 
 
 namespace ProceduralMass.MassVariation

@@ -301,9 +301,9 @@ namespace ProceduralMass.MassVariation
                 CommandLine.TestValid(f, validT, validA, "temp.txt");
                 using (StreamReader reader = new StreamReader("temp.txt"))
                 {
-                    // A file whose first line reads "FALSE" marks an invalid design, and its path
-                    // is shown.
-                    if (reader.ReadLine() == "FALSE")
+                    // A file whose first line reads "False" (CommandLine writes bool.ToString())
+                    // marks an invalid design, and its path is shown.
+                    if (reader.ReadLine() == bool.FalseString)
                         MessageBox.Show(f);
                 }
             }
@@ -320,7 +320,7 @@ namespace ProceduralMass.MassVariation
             UnionShape union = new UnionShape();
             union.Building = allBuildings[0];
             Tuple<PointF[][], bool[]> total = union.GetBoundaryUnion(true)[0];
-            float area = Geometry.Area.CalArea(total.Item1, total.Item2);
+            float area = Utility.Geometry.Area.CalArea(total.Item1, total.Item2);
             // Coverage is the union footprint area over the area of the first parcel.
             float ratio = area / parcels[0].Area();
 

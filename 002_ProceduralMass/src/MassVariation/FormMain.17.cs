@@ -3,7 +3,6 @@ namespace ProceduralMass.MassVariation
     using ProceduralMass.Mass;
     using ProceduralMass.UI;
     using ProceduralMass.Variation;
-    using ProceduralMass.Variation.Shadow;
     using ProceduralMass.Variation.VariationItems;
     using System;
     using System.Collections.Generic;

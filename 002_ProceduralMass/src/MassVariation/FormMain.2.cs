@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
@@ -11,10 +10,10 @@ using ProceduralMass.Constraint;
 using ProceduralMass.Variation;
 using ProceduralMass.Common;
 using ProceduralMass.Editor;
-using ProceduralMass.UI.SubWindow;
-using ProceduralMass.UI.PaintCanvas;
+using ProceduralMass.UI;
+using static ProceduralMass.UI.SubWindow;
+using static ProceduralMass.UI.PaintCanvas;
 using ProceduralMass.Mass;
-using Microsoft.Win32;
 using System.IO;
 
 namespace ProceduralMass.MassVariation

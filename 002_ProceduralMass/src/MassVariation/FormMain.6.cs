@@ -12,8 +12,6 @@ using ILNumerics;
 
 using D3DViewer;
 using SlimDX;
-using SlimDX.Direct3D11;
-using Buffer = SlimDX.Direct3D11.Buffer;
 
 using ProceduralMass.Common;
 using ProceduralMass.Mass;
@@ -21,7 +19,6 @@ using ProceduralMass.UI;
 using ProceduralMass.Utility;
 
 using ProceduralMass.Variation;
-using ProceduralMass.Variation.Shadow;
 using ProceduralMass.Variation.VariationItems;
 
 

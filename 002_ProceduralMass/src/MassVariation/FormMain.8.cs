@@ -15,7 +15,6 @@ using ProceduralMass.Variation.VariationItems;
 
 using D3DViewer;
 using SlimDX;
-using SlimDX.Direct3D11;
 
 namespace ProceduralMass.MassVariation
 {
@@ -94,7 +93,7 @@ namespace ProceduralMass.MassVariation
                         // Four parameters per shape, so this sizing assumes the gradient row holds
                         // Shapes.Count * 4 entries.
                         double[] delta = new double[building.Shapes.Count * 4];
-                        float[][] gradients = hi.CalCurrentGradient();
+                        float[][] gradients = hi.CalCurrentGradient().ToArray();
                         for (int i = 0; i < delta.Length; i++)
                         {
                             delta[i] = (-1) * gradients[0][i];

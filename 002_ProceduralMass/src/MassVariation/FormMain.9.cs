@@ -19,16 +19,6 @@ namespace ProceduralMass.MassVariation
 {
     public partial class FormMain : Form
     {
-        private PaintCanvas pcMass;
-        private OpenFileDialog ofdOpen;
-        private SaveFileDialog sfdSave;
-        private D3DViewer.D3DViewer d3dvMass;
-        private SubWindow sw1;
-        private ToolStripButton tsbShowParcel;
-        private ToolStripTextBox tstbParam1;
-        private ToolStripTextBox tstbParam2;
-        private ToolStripTextBox tstbParam3;
-
         private void tsbCreateCity_Click(object sender, EventArgs e)
         {
             if (ofdOpen.ShowDialog() != DialogResult.OK)
@@ -328,8 +318,6 @@ namespace ProceduralMass.MassVariation
                 sw.Close();
             }
         }
-
-        private StreamWriter swot;
 
         /// <summary>
         /// The second pass reuses ofdOpen.FileName and the areaRatios and thickness arrays filled
@@ -757,34 +745,5 @@ namespace ProceduralMass.MassVariation
                 swot = null;
             }
         }
-
-        private List<Parcel> parcels;
-
-        private bool renderShadow = false;
-        private float[] areaRatios;
-        private float[] thicknessMin;
-        private float[] thicknessMax;
-        private Random rand;
-        private List<MassBuilding> allBuildings;
-
-        private ProceduralMass.Variation.VariationItems.HeatItem hi;
-        private ProceduralMass.Variation.VariationItems.AreaItem ai;
-        private ProceduralMass.Variation.VariationItems.CourtyardNewItem ci;
-        private ProceduralMass.Variation.VariationItems.ShadowItem si;
-        private ProceduralMass.Variation.VariationItems.ThicknessItem ti;
-
-        private ProceduralMass.Variation.ConstrainedGradientOptimization cgo;
-        private ProceduralMass.Variation.SimulatedAnnealing sa;
-
-        private ProceduralMass.Variation.EnergyItems.ShapeNumberEnergyItem snei;
-        private ProceduralMass.Variation.EnergyItems.BoundaryEdgeNumberEnergyItem benei;
-        private ProceduralMass.Variation.EnergyItems.OutlineHoleNumberEnergyItem ohnei;
-        private ProceduralMass.Variation.EnergyItems.HeightEnergyItem hei;
-        private ProceduralMass.Variation.EnergyItems.RotationEnergyItem rei;
-        private ProceduralMass.Variation.EnergyItems.ParcelEnergyItem pei;
-        private ProceduralMass.Variation.EnergyItems.CourtyardNumberEnergyItem cnei;
-        private ProceduralMass.Variation.EnergyItems.ConstructionLineEnergyItem clei;
-        private ProceduralMass.Variation.EnergyItems.AreaEnergyItem aei;
-        private ProceduralMass.Variation.EnergyItems.ThicknessEnergyItem tei;
     }
 }

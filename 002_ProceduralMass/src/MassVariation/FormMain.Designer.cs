@@ -2,7 +2,6 @@ using D3DViewer;
 using ProceduralMass.Editor;
 using ProceduralMass.Mass;
 using ProceduralMass.UI;
-using ProceduralMass.Util;
 using ProceduralMass.Variation;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
