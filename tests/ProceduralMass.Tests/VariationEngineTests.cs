@@ -112,6 +112,32 @@ namespace ProceduralMass.Tests
         }
 
         [Fact]
+        public void SnapAllMovesSidesOntoNearLinesUpToSizeMax()
+        {
+            var parcel = RectParcel(6, 4);
+            var a = Rect(0.05f, 1, 2, 2);       // 0.05 off the parcel edge
+            var b = Rect(2.08f, 1, 4, 2);       // 0.08 off a
+            var c = Rect(1, 2.5f, 2, 3.5f);     // 0.5 off a
+            var d = Rect(2.99f, 3, 5.95f, 3.5f); // 0.05 off the parcel edge, but 3.01 long when snapped
+            var sa = new SimulatedAnnealing { sizeMax = 3 };
+            sa.SnapAll(Building(a, b, c, d), parcel);
+
+            Assert.Equal(new[] { 1f, 2f }, new[] { a.X, a.Size1 });
+            Assert.Equal(new[] { 3f, 2f }, new[] { b.X, b.Size1 });
+            Assert.Equal(new[] { 1.5f, 3f, 1f, 1f }, new[] { c.X, c.Y, c.Size1, c.Size2 });
+            Assert.Equal(2.96f, d.Size1, 4);
+        }
+
+        [Fact]
+        public void RotationEnergyCountsAQuarterTurnFromAParcelLineAsAligned()
+        {
+            // A wing along the slanted edge of the parcel, its long side across the edge's direction.
+            var wing = new MassRectangle { Size1 = 1, Size2 = 3, Rotation = (float)(Math.PI / 6), X = 6.5f, Y = 3.5f };
+            SimulatedAnnealing.SpecialOperation op;
+            Assert.Equal(0, new RotationEnergyItem().Calculate(Building(wing), CornerGeneratorTests.SlantedParcel(), out op, new float[4]));
+        }
+
+        [Fact]
         public void CourtyardFinderFindsTheHoleOfARingAndTheOpenSideOfAU()
         {
             var ring = Building(Rect(0, 0, 6, 1), Rect(0, 5, 6, 6), Rect(0, 1, 1, 5), Rect(5, 1, 6, 5));
