@@ -7,6 +7,14 @@ function [x, fval, exitflag] = SolveQP(X0, OP, OQ, IQ, IR, II, EQ, ER, EI)
 n = numel(X0);
 [Ain, bin] = Assemble(IQ, IR, II, n);
 [Aeq, beq] = Assemble(EQ, ER, EI, n);
+% Like quadprog, dependent equalities (a shared side stated from both shapes) are dropped:
+% Octave's qp needs a full row rank, so only an independent subset of the rows is passed on.
+if ~isempty(Aeq)
+  [~, R, p] = qr(Aeq', 0);
+  keep = sort(p(abs(diag(R)) > 1e-6 * abs(R(1, 1))));
+  Aeq = Aeq(keep, :);
+  beq = beq(keep);
+end
 [xs, fval, info] = qp(X0(:), OP, OQ(:), Aeq, beq, [], [], [], Ain, bin);
 % qp misses some infeasible problems (with a single inequality its feasibility test always
 % passes), so the constraints are checked at the point it returns.
