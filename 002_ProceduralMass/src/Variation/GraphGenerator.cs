@@ -991,11 +991,11 @@ namespace ProceduralMass.Variation
                 {
                     // Only sites owned by this vertex are cleared. Top and bottom sites, and the
                     // far vertices' sites, keep their links.
-                    if (edge.Site1 != null && edge.Site1.SiteType == ShapeSiteType.Number && edge.Site1.Vertex == sgv.Value)
+                    if (edge.Site1 != null && edge.Site1.SiteType == ShapeSiteType.Side && edge.Site1.Vertex == sgv.Value)
                     {
                         edge.Site1 = null;
                     }
-                    if (edge.Site2 != null && edge.Site2.SiteType == ShapeSiteType.Number && edge.Site2.Vertex == sgv.Value)
+                    if (edge.Site2 != null && edge.Site2.SiteType == ShapeSiteType.Side && edge.Site2.Vertex == sgv.Value)
                     {
                         edge.Site2 = null;
                     }
