@@ -177,8 +177,8 @@ namespace ProceduralMass.Variation
 
         /// <summary>
         /// Splits the vertices into the groups joined by the edges that count at the level (see
-        /// IsInLevel), and stores them under the level in Connectivities. Groups and their vertices
-        /// keep the order of Vertices.
+        /// IsInLevel), and stores them under the level in Connectivities. Groups follow the order of
+        /// their first vertex in Vertices; a group lists its vertices as they are reached from it.
         /// </summary>
         public void AnalysisConnectivity(int level)
         {
