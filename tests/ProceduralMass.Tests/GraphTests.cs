@@ -4,6 +4,7 @@ using System.Xml;
 using ProceduralMass.Constraint;
 using ProceduralMass.Editor;
 using ProceduralMass.Mass;
+using ProceduralMass.Mass.AbstractShape;
 using ProceduralMass.Mass.Shape;
 using ProceduralMass.Relation;
 using ProceduralMass.Statistics;
@@ -132,6 +133,19 @@ namespace ProceduralMass.Tests
             Assert.Equal(new PointF(2.5f, 1), graph.Vertices.First(v => v.Value.ID == 1).Value.Position);
         }
 
+        // Whether the constraint's equations hold at the shapes' present values: a variable such as
+        // "Xa1" is X of VectorA of the parallelogram with ID 1.
+        private static bool HoldsNow(VariableConstraint c, params MassShape[] shapes)
+        {
+            var values = c.GetVars().Select(name =>
+            {
+                var ap = (MassAbstractParallelogram)shapes.First(s => s.ID == int.Parse(name.Substring(2))).AbstractShape;
+                PointF v = name[1] == 'v' ? (PointF)ap.BasePoint : name[1] == 'a' ? (PointF)ap.VectorA : (PointF)ap.VectorB;
+                return (double)(name[0] == 'X' ? v.X : v.Y);
+            }).ToArray();
+            return c.GenerateConstraints().All(qc => qc.Verify(values));
+        }
+
         [Fact]
         public void ConstraintCollectionProposesNewConstraintsAndSavesThem()
         {
@@ -147,15 +161,17 @@ namespace ProceduralMass.Tests
             // Lines 0 and 2 of each rectangle run along X, lines 1 and 3 along Y; 0-0 is already set.
             Assert.Equal(new[] { "0-2", "1-1", "1-3", "2-0", "2-2", "3-1", "3-3" }, parallel.OrderBy(s => s));
             Assert.DoesNotContain(found, c => c.IsSame(cc.VariableConstraints[0]));
+            Assert.All(found, c => Assert.True(HoldsNow(c, a, b), c.GetType().Name));
             // The bottom sides of both lie on y = -1, so they are aligned.
             Assert.Contains(found, c => c is AlignmentConstraint al && al.Element1Type == ElementType.Line && al.Element2Type == ElementType.Line);
             b.Rotation = 0.3f;
             Assert.Empty(cc.FindNewVariableConstraint(a, b).OfType<ParallelConstraint>());
 
             // Squares at x = 0 and x = 4 mirror each other across the midline of a square at x = 2.
-            var mirror = Row(3);
-            Assert.Contains(cc.FindNewVariableConstraint(mirror.Shapes[0], mirror.Shapes[2], mirror.Shapes[1]),
-                c => c is SymmetryConstraint s && s.Element12Type == ElementType.ShapeCenterPoint && s.MoveLine0ToCenter);
+            var m = Row(3).Shapes.ToArray();
+            var mirrored = cc.FindNewVariableConstraint(m[0], m[2], m[1]);
+            Assert.Contains(mirrored, c => c is SymmetryConstraint s && s.Element12Type == ElementType.ShapeCenterPoint && s.MoveLine0ToCenter);
+            Assert.All(mirrored, c => Assert.True(HoldsNow(c, m)));
 
             cc.VariableConstraints.Add(found.OfType<SameSizeConstraint>().First());
             var doc = new XmlDocument();

@@ -180,17 +180,17 @@ namespace ProceduralMass.Constraint
             double v = 0;
             for (int i = 0; i < vars.Length; i++)
             {
-                // Each value is read through dynamic, so the X and Y members must exist on the
-                // concrete shape at run time; the variable name only picks which one, so every
-                // term reads the same shape's value.
+                // Each value is read through dynamic from the BasePoint, VectorA or VectorB of the
+                // abstract shape (parallelogram or triangle); the variable name picks which one
+                // and which coordinate, so every term reads the same shape's value.
                 dynamic abstractShape = shape.AbstractShape;
                 double val;
-                if (vars[i].StartsWith("Xv")) val = abstractShape.X.BasePoint;
-                else if (vars[i].StartsWith("Yv")) val = abstractShape.Y.BasePoint;
-                else if (vars[i].StartsWith("Xa")) val = abstractShape.X.VectorA;
-                else if (vars[i].StartsWith("Ya")) val = abstractShape.Y.VectorA;
-                else if (vars[i].StartsWith("Xb")) val = abstractShape.X.VectorB;
-                else if (vars[i].StartsWith("Yb")) val = abstractShape.Y.VectorB;
+                if (vars[i].StartsWith("Xv")) val = abstractShape.BasePoint.X;
+                else if (vars[i].StartsWith("Yv")) val = abstractShape.BasePoint.Y;
+                else if (vars[i].StartsWith("Xa")) val = abstractShape.VectorA.X;
+                else if (vars[i].StartsWith("Ya")) val = abstractShape.VectorA.Y;
+                else if (vars[i].StartsWith("Xb")) val = abstractShape.VectorB.X;
+                else if (vars[i].StartsWith("Yb")) val = abstractShape.VectorB.Y;
                 else throw new Exception();
 
                 // The result is the signed sum of the terms, the same linear form the optimizer
