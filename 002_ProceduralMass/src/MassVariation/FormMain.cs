@@ -151,9 +151,10 @@ namespace ProceduralMass.MassVariation
         private void FormMain_Load(object sender, EventArgs e)
         {
             // Looks up the PropertyGrid's own toolbar at its top-left corner. The item index is
-            // fixed, so hiding the paste item depends on that toolbar's item order.
+            // fixed, so hiding the paste item depends on that toolbar's item order; Mono's toolbar
+            // has no fifth item.
             Control pgv = pgShape.GetChildAtPoint(new Point(1, 1));
-            if (pgv is ToolStrip)
+            if (pgv is ToolStrip && (pgv as ToolStrip).Items.Count > 4)
             {
                 (pgv as ToolStrip).Items[4].Visible = false; // Hide paste menu item
             }
