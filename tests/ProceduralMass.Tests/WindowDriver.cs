@@ -71,34 +71,48 @@ namespace ProceduralMass.Tests
             }
         }
 
+        private readonly HashSet<Form> answered = new HashSet<Form>();
+
+        /// <summary>
+        /// Answers the dialog opened last, once. The answer is posted, not given inside the tick, so
+        /// that a message box the dialog then shows (e.g. to confirm overwriting a file) gets its
+        /// own ticks.
+        /// </summary>
         private void AnswerDialogs(object sender, EventArgs e)
         {
-            foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
+            var open = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
+            if (open == null || !answered.Add(open))
+                return;
+            var buttons = FindAll<Button>(open).ToList();
+            Action answer = null;
+            var accept = buttons.FirstOrDefault(b => b.Text == "Open" || b.Text == "Save");
+            if (accept != null)
             {
-                if (!open.Modal)
-                    continue;
-                var buttons = FindAll<Button>(open).ToList();
-                var accept = buttons.FirstOrDefault(b => b.Text == "Open" || b.Text == "Save");
-                if (accept != null)
+                // A file dialog: the file name box is the combo box after the filter's.
+                var name = FindAll<ComboBox>(open).Where(c => c.GetType() == typeof(ComboBox)).ElementAt(1);
+                if (Files.Count == 0)
                 {
-                    // A file dialog: the file name box is the combo box after the filter's.
-                    var name = FindAll<ComboBox>(open).Where(c => c.GetType() == typeof(ComboBox)).ElementAt(1);
+                    answer = buttons.First(b => b.Text == "Cancel").PerformClick;
+                }
+                else
+                {
                     name.Text = Files.Dequeue();
-                    accept.PerformClick();
-                }
-                else if (open.GetType().Name == "MessageBoxForm")
-                {
-                    var text = open.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                    Messages.Add(text == null ? open.Text : (string)text.GetValue(open));
-                    (buttons.FirstOrDefault(b => b.Text == "OK" || b.Text == "Yes") ?? buttons.First()).PerformClick();
-                }
-                else if (open.Text == "Browse For Folder")
-                {
-                    // The folder is the one the caller set as the dialog's SelectedPath.
-                    open.DialogResult = DialogResult.OK;
-                    open.Close();
+                    answer = accept.PerformClick;
                 }
             }
+            else if (open.GetType().Name == "MessageBoxForm")
+            {
+                var text = open.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                Messages.Add(text == null ? open.Text : (string)text.GetValue(open));
+                answer = (buttons.FirstOrDefault(b => b.Text == "OK" || b.Text == "Yes") ?? buttons.First()).PerformClick;
+            }
+            else if (open.Text == "Browse For Folder")
+            {
+                // The folder is the one the caller set as the dialog's SelectedPath.
+                answer = () => { open.DialogResult = DialogResult.OK; open.Close(); };
+            }
+            if (answer != null)
+                open.BeginInvoke(answer);
         }
 
         private static IEnumerable<T> FindAll<T>(Control parent) where T : Control
