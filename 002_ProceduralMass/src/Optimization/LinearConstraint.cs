@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using System.Text;
 using ProceduralMass.Common;
 
 namespace ProceduralMass.Optimization
@@ -42,8 +40,7 @@ namespace ProceduralMass.Optimization
 
         public override string ToString()
         {
-            string[] variables = Variables ?? Enumerable.Range(0, N).Select(i => string.Format("x{0}", i)).ToArray();
-            return ToString(variables, Enumerable.Range(0, N).ToArray());
+            return ToQuadratic().ToString();
         }
 
         /// <summary>
@@ -52,62 +49,19 @@ namespace ProceduralMass.Optimization
         /// </summary>
         public string ToString(string[] variables, int[] indices)
         {
-            StringBuilder sb = new StringBuilder();
+            return ToQuadratic().ToString(variables, indices);
+        }
 
+        /// <summary>
+        /// The same constraint with a zero quadratic term, which prints it.
+        /// </summary>
+        private QuadraticConstraint ToQuadratic()
+        {
+            QuadraticConstraint qc = Variables == null ? new QuadraticConstraint(N, IsEquality) : new QuadraticConstraint(Variables, IsEquality);
             for (int i = 0; i < N; i++)
-            {
-                if (Q[i] != 0d)
-                {
-                    if (Q[i] > 0d)
-                    {
-                        sb.Append('+');
-                    }
-
-                    if (Q[i] == -1d)
-                    {
-                        sb.Append("-");
-                    }
-                    else if (Q[i] != 1d)
-                    {
-                        sb.Append(Q[i]);
-                        sb.Append('*');
-                    }
-
-                    sb.Append(variables[indices[i]]);
-                }
-            }
-
-            if (R != 0d)
-            {
-                if (R > 0d)
-                {
-                    sb.Append('+');
-                }
-
-                sb.Append(R);
-            }
-
-            if (sb.Length == 0)
-            {
-                sb.Append("0");
-            }
-
-            if (IsEquality)
-            {
-                sb.Append("=0");
-            }
-            else
-            {
-                sb.Append("<=0");
-            }
-
-            string result = sb.ToString();
-            if (result[0] == '+')
-            {
-                return result.Substring(1);
-            }
-
-            return result;
+                qc.Q[i] = Q[i];
+            qc.R = R;
+            return qc;
         }
 
         /// <summary>
