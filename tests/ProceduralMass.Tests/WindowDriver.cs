@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using ProceduralMass.MassVariation;
+using ProceduralMass.UI;
 
 namespace ProceduralMass.Tests
 {
@@ -71,6 +73,96 @@ namespace ProceduralMass.Tests
             }
         }
 
+        /// <summary>
+        /// Calls a control's protected On... method, as the control does on user input, so that it
+        /// raises its events (e.g. Raise(canvas, "OnKeyDown", new KeyEventArgs(Keys.Escape))).
+        /// </summary>
+        public void Raise(Control control, string onMethod, EventArgs e)
+        {
+            control.GetType().GetMethod(onMethod, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { e });
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// Opens the control's context menu as a right click at the given point of it does (the
+        /// window message that names the control as the menu's source).
+        /// </summary>
+        public void ContextMenu(Control control, Point location)
+        {
+            Point p = control.PointToScreen(location);
+            var message = System.Windows.Forms.Message.Create(control.Handle, 0x007B, control.Handle, (IntPtr)((p.Y << 16) | (p.X & 0xFFFF)));
+            var args = new object[] { message };
+            control.GetType().GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, args);
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// A left-button mouse event at the canvas pixel of the world point (x, y).
+        /// </summary>
+        public void Mouse(PaintCanvas canvas, string onMethod, float x, float y)
+        {
+            Raise(canvas, onMethod, new MouseEventArgs(MouseButtons.Left, 1,
+                (int)Math.Round(canvas.XToScreen(x)), (int)Math.Round(canvas.YToScreen(y)), 0));
+        }
+
+        /// <summary>
+        /// Presses the left button at one world point, moves in four steps to another and releases.
+        /// </summary>
+        public void Drag(PaintCanvas canvas, float x0, float y0, float x1, float y1)
+        {
+            Mouse(canvas, "OnMouseDown", x0, y0);
+            for (int i = 1; i <= 4; i++)
+                Mouse(canvas, "OnMouseMove", x0 + (x1 - x0) * i / 4, y0 + (y1 - y0) * i / 4);
+            Mouse(canvas, "OnMouseUp", x1, y1);
+        }
+
+        /// <summary>
+        /// Enters the text in the property grid's row with the given label, as its text box commits
+        /// it (Mono's grid entries take it through SetValue(object, out string)).
+        /// </summary>
+        public void EditProperty(PropertyGrid grid, string label, object text)
+        {
+            GridItem item = grid.SelectedGridItem;
+            while (item.Parent != null)
+                item = item.Parent;
+            item = FindItem(item, label);
+            item.GetType().GetMethod("SetValue", new[] { typeof(object), typeof(string).MakeByRefType() })
+                .Invoke(item, new object[] { text, null });
+            Application.DoEvents();
+        }
+
+        private static GridItem FindItem(GridItem parent, string label)
+        {
+            foreach (GridItem item in parent.GridItems)
+            {
+                if (item.Label == label && item.GridItemType == GridItemType.Property)
+                    return item;
+                var found = FindItem(item, label);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Clicks the button of the property grid's own toolbar that shows the tab of the given type.
+        /// </summary>
+        public void SelectPropertyTab(PropertyGrid grid, Type tabType)
+        {
+            foreach (ToolStripItem button in FindAll<ToolStrip>(grid).SelectMany(t => t.Items.Cast<ToolStripItem>()))
+            {
+                var tab = button.GetType().GetProperty("PropertyTab", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (tab != null && tabType.IsInstanceOfType(tab.GetValue(button)))
+                    button.PerformClick();
+            }
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// Answers a modal form that is none of the standard dialogs (e.g. the program's own).
+        /// </summary>
+        public Action<Form> OnDialog { get; set; }
+
         private readonly HashSet<Form> answered = new HashSet<Form>();
 
         /// <summary>
@@ -111,8 +203,17 @@ namespace ProceduralMass.Tests
                 // The folder is the one the caller set as the dialog's SelectedPath.
                 answer = () => { open.DialogResult = DialogResult.OK; open.Close(); };
             }
+            else if (OnDialog != null)
+            {
+                var onDialog = OnDialog;
+                answer = () => onDialog(open);
+            }
             if (answer != null)
-                open.BeginInvoke(answer);
+            {
+                // Mono shows a file dialog in the same form each time it is opened: once answered,
+                // the form may be answered again when it is shown next.
+                open.BeginInvoke(new Action(() => { answer(); answered.Remove(open); }));
+            }
         }
 
         private static IEnumerable<T> FindAll<T>(Control parent) where T : Control

@@ -837,6 +837,7 @@ namespace ProceduralMass.Editor
                 return;
             MouseLocation = pt;
             isRefEditDown = true;
+            isMoved = false;
             refEditDownPoint = pt;
             refEditCorner = -1;
             // Corner codes for the reference image: 0 top-left, 1 top-right, 2 bottom-left, 3
@@ -877,6 +878,7 @@ namespace ProceduralMass.Editor
             MouseLocation = pt;
             if (isRefEditDown)
             {
+                isMoved = true;
                 switch (refEditCorner)
                 {
                     case -1:  // center
@@ -922,7 +924,7 @@ namespace ProceduralMass.Editor
             if (!isRefEditDown)
                 return false;
             // State is cleared so a later escape without a press has nothing left over; the return
-            // value is the isMoved flag from shape editing, since reference edits never set it.
+            // value tells whether the image was dragged since the press.
             refEditCorner = -1;
             refEditDownPoint = PointF.Empty;
             refEditOldPosition = PointF.Empty;

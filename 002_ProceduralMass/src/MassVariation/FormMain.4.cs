@@ -391,6 +391,10 @@ namespace ProceduralMass.MassVariation
                 MassBuilding temp = undoBuilding;
                 undoBuilding = building;
                 building = temp;
+                // The canvas edits the shown building, and a canvas mode left on would draw the
+                // reference image corners of a building that may have none.
+                canvasDraw.Building = building;
+                SetCanvasMode(CanvasMode.Normal);
 
                 building.UpdateStatistic(true);
                 UpdateViewer();

@@ -1,12 +1,14 @@
 using System;
 using System.ComponentModel;
 using System.Globalization;
+using ProceduralMass.Utility;
 
 namespace ProceduralMass.UI
 {
     /// <summary>
     /// Shows an angle held in radians as degrees in the property grid, and reads degrees back as
-    /// radians.
+    /// radians, rounded as a shape keeps its angles (Mono's grid reports a change only when the
+    /// value read back equals the one it set).
     /// </summary>
     public class DegreeConverter : SingleConverter
     {
@@ -14,7 +16,7 @@ namespace ProceduralMass.UI
         {
             if (value is string)
             {
-                return (float)(float.Parse((string)value, culture) * Math.PI / 180.0);
+                return NumericUtility.RoundAngle((float)(float.Parse((string)value, culture) * Math.PI / 180.0));
             }
             return base.ConvertFrom(context, culture, value);
         }
