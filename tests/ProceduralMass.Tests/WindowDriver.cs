@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -71,6 +72,62 @@ namespace ProceduralMass.Tests
             }
         }
 
+        /// <summary>
+        /// Runs the action with the modifier keys held down, as Control.ModifierKeys reports them
+        /// (Mono's X11 keyboard state).
+        /// </summary>
+        public static void Hold(Keys keys, Action action)
+        {
+            var x11 = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11");
+            object keyboard = x11.GetField("Keyboard", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            var state = (byte[])keyboard.GetType().GetField("key_state_table", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(keyboard);
+            int[] codes = { (keys & Keys.Control) != 0 ? 0x11 : -1, (keys & Keys.Shift) != 0 ? 0x10 : -1, (keys & Keys.Alt) != 0 ? 0x12 : -1 };
+            foreach (int c in codes.Where(c => c >= 0))
+                state[c] = 0x80;
+            try
+            {
+                action();
+                Application.DoEvents();
+            }
+            finally
+            {
+                foreach (int c in codes.Where(c => c >= 0))
+                    state[c] = 0;
+            }
+        }
+
+        /// <summary>
+        /// Presses ("Down"), moves ("Move") or releases ("Up") the mouse on the control at the pixel.
+        /// </summary>
+        public static void Mouse(Control control, string what, Point pixel, MouseButtons button = MouseButtons.Left)
+        {
+            typeof(Control).GetMethod("OnMouse" + what, BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(control, new object[] { new MouseEventArgs(button, 1, pixel.X, pixel.Y, 0) });
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// Clicks the node's picture in its tree view (scrolled into sight first), with the
+        /// modifier keys held.
+        /// </summary>
+        public static void ClickNode(TreeNode node, Keys keys = Keys.None)
+        {
+            node.EnsureVisible();
+            Application.DoEvents();
+            Hold(keys, () => Mouse(node.TreeView, "Down", new Point(node.Bounds.X + 3, node.Bounds.Y + 3)));
+        }
+
+        /// <summary>
+        /// Chooses the page in the page chooser of the sub-window held in the named field.
+        /// </summary>
+        public void ShowPage(string subWindow, string page)
+        {
+            object window = Get<object>(subWindow);
+            var chooser = (ComboBox)window.GetType().GetField("cbPage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+            chooser.SelectedItem = page;
+            Application.DoEvents();
+        }
+
         private readonly HashSet<Form> answered = new HashSet<Form>();
 
         /// <summary>
@@ -83,6 +140,10 @@ namespace ProceduralMass.Tests
             var open = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
             if (open == null || !answered.Add(open))
                 return;
+            // Mono keeps a file dialog's form and shows it again: once hidden, it is answered anew.
+            EventHandler hidden = null;
+            hidden = (s, a) => { if (!open.Visible) { answered.Remove(open); open.VisibleChanged -= hidden; } };
+            open.VisibleChanged += hidden;
             var buttons = FindAll<Button>(open).ToList();
             Action answer = null;
             var accept = buttons.FirstOrDefault(b => b.Text == "Open" || b.Text == "Save");

@@ -149,15 +149,16 @@ namespace ProceduralMass.Variation
             ShapeEdge edge = new ShapeEdge();
             // The EdgeType attribute is required. Enum.Parse throws on a missing or unknown name.
             edge.EdgeType = (ShapeEdgeType)Enum.Parse(typeof(ShapeEdgeType), XmlIO.GetAttribute(xmlNode, "EdgeType"));
+            // A relation names the building's shapes, so without a building none is read.
             switch (edge.EdgeType)
             {
                 case ShapeEdgeType.OnTop:
-                    if (xmlNode["OnTopRelation"] != null) edge.Relation = MassRelation.Load(xmlNode["OnTopRelation"], building);
+                    if (building != null && xmlNode["OnTopRelation"] != null) edge.Relation = MassRelation.Load(xmlNode["OnTopRelation"], building);
                     break;
                 case ShapeEdgeType.Neighbor:
                 // Any type other than OnTop reads its relation from a NeighborRelation element.
                 default:
-                    if (xmlNode["NeighborRelation"] != null) edge.Relation = MassRelation.Load(xmlNode["NeighborRelation"], building);
+                    if (building != null && xmlNode["NeighborRelation"] != null) edge.Relation = MassRelation.Load(xmlNode["NeighborRelation"], building);
                     break;
             }
             // A missing or unparsable site attribute leaves the site null, and the edge is then

@@ -218,8 +218,9 @@ namespace ProceduralMass.Variation
       // A missing ID attribute loads as -1.
       sv.ID = XmlIO.GetAttributeInt(xmlNode, "ID", -1);
 
+      // Without a building (a graph loaded on its own) the vertex keeps no shape.
       int shapeID = XmlIO.GetAttributeInt(xmlNode, "ShapeID", -1);
-      if (shapeID >= 0)
+      if (shapeID >= 0 && building != null)
       {
         sv.Shape = building.Shapes.First(shape => shape.ID == shapeID);
       }
