@@ -8,12 +8,21 @@ function [x, fval, exitflag] = SolveQCQP(X0, OP, OQ, QCIP, QCIQ, QCIR, QCII, QCE
 n = numel(X0);
 [Pi, Qi, Ri] = Assemble([QCIP, cell(size(LCIQ))], [QCIQ, LCIQ], [QCIR, LCIR], [QCII, LCII], n);
 [Pe, Qe, Re] = Assemble([QCEP, cell(size(LCEQ))], [QCEQ, LCEQ], [QCER, LCER], [QCEI, LCEI], n);
+% As fmincon copes with dependent equalities (a shared side stated from both shapes and again
+% by a rule), only an independent subset at X0 is passed on: Octave's qp inside sqp needs a
+% full row rank. All of them are checked at the end.
+[Ps, Qs, Rs] = deal(Pe, Qe, Re);
+if ~isempty(Re)
+  [~, Rr, p] = qr(Jacobian(Pe, Qe, X0(:))', 0);
+  keep = sort(p(abs(diag(Rr)) > 1e-6 * abs(Rr(1, 1))));
+  [Ps, Qs, Rs] = deal(Pe(keep), Qe(keep, :), Re(keep));
+end
 phi = {@(x) 0.5 * x' * OP * x + OQ * x, @(x) OP * x + OQ(:)};
 % sqp wants g(x) = 0 and h(x) >= 0, so the inequalities are negated.
 g = [];
 h = [];
-if ~isempty(Re)
-  g = {@(x) Value(Pe, Qe, Re, x), @(x) Jacobian(Pe, Qe, x)};
+if ~isempty(Rs)
+  g = {@(x) Value(Ps, Qs, Rs, x), @(x) Jacobian(Ps, Qs, x)};
 end
 if ~isempty(Ri)
   h = {@(x) -Value(Pi, Qi, Ri, x), @(x) -Jacobian(Pi, Qi, x)};

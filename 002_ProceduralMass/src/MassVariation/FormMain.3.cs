@@ -461,17 +461,17 @@ namespace ProceduralMass.MassVariation
             #region Check constraints feasibility
             {
                 StringBuilder sb = new StringBuilder();
-                // Re-checks every constraint of qp at the new point. Each constraint's local
-                // variables are taken from x through qp.VariableIndices[ic].
-                for (int ic = 0; ic < qp.Constraints.Count; ic++)
+                // Re-checks every constraint of qcqp at the new point. Each constraint's local
+                // variables are taken from x through qcqp.VariableIndices[ic].
+                for (int ic = 0; ic < qcqp.Constraints.Count; ic++)
                 {
-                    var c = qp.Constraints[ic];
+                    var c = qcqp.Constraints[ic];
                     double[] xx = new double[c.N];
                     // This loop reuses i, which is safe only because the shape loop above has
                     // finished with it.
                     for (i = 0; i < c.N; i++)
                     {
-                        xx[i] = x[qp.VariableIndices[ic][i]];
+                        xx[i] = x[qcqp.VariableIndices[ic][i]];
                     }
                     double value;
                     bool pass = c.Verify(out value, xx);
@@ -492,11 +492,11 @@ namespace ProceduralMass.MassVariation
         /// </summary>
         private void tsbSolve_Click(object sender, EventArgs e)
         {
-            for (int i = 0; i < qp.Objective.N; i++)
+            for (int i = 0; i < qcqp.Objective.N; i++)
             {
-                qp.Objective.Q[i] = -x0[i] * (0.5 + 1.5 * rand.NextDouble()) * 2;
+                qcqp.Objective.Q[i] = -x0[i] * (0.5 + 1.5 * rand.NextDouble()) * 2;
             }
-            double[] x = qp.Solve(x0);
+            double[] x = qcqp.Solve(x0);
             this.ApplyNewX(x);
         }
         #endregion

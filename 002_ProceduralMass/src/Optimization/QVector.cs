@@ -42,5 +42,14 @@ namespace ProceduralMass.Optimization
             get { return this.Values[Variables[vari]]; }
             set { this.Values[Variables[vari]] = value; }
         }
+
+        /// <summary>
+        /// Tab separates the values, on one line like a row of PSymmMatrix; the problem files
+        /// (Q.txt, LCEQ1.txt, ...) are written with it.
+        /// </summary>
+        public override string ToString()
+        {
+            return string.Join("\t", this.Values);
+        }
     }
 }
