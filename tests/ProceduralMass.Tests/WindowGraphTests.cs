@@ -186,6 +186,8 @@ namespace ProceduralMass.Tests
                 using (var snap = new Bitmap(Path.Combine(dir, "stat_Snap.png")))
                 {
                     Assert.Equal(w.Get<PaintCanvas>("pcMass").Size, snap.Size);
+                    // The middle column crosses the bottom and top sides of square 0.
+                    Assert.Contains(Enumerable.Range(0, snap.Height), y => snap.GetPixel(snap.Width / 2, y).ToArgb() == building.Shapes[0].Color.ToArgb());
                 }
                 var doc = new XmlDocument();
                 doc.Load(Path.Combine(dir, "stat.xml"));

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using ProceduralMass.Common;
 using ProceduralMass.Mass;
 using ProceduralMass.Variation;
 using Xunit;
@@ -73,6 +74,12 @@ namespace ProceduralMass.Tests
                 Assert.Equal(2, w.Messages.Count);
                 Assert.True(int.Parse(w.Messages[0]) > 0);
                 Assert.Equal(w.Messages[0], w.Messages[1]);
+
+                // The loads turned on the views of all buildings and of the parcels; they are
+                // turned off again for the windows that follow.
+                w.Click("tsbAllBuildings");
+                w.Click("tsbShowParcel");
+                Assert.False(VisualManager.ShowAllBuildings || VisualManager.ShowParcel);
             }
         }
     }
