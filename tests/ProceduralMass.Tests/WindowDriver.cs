@@ -74,10 +74,66 @@ namespace ProceduralMass.Tests
         }
 
         /// <summary>
+        /// Runs the action with the modifier keys held down, as Control.ModifierKeys reports them
+        /// (Mono's X11 keyboard state).
+        /// </summary>
+        public static void Hold(Keys keys, Action action)
+        {
+            var x11 = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11");
+            object keyboard = x11.GetField("Keyboard", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            var state = (byte[])keyboard.GetType().GetField("key_state_table", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(keyboard);
+            int[] codes = { (keys & Keys.Control) != 0 ? 0x11 : -1, (keys & Keys.Shift) != 0 ? 0x10 : -1, (keys & Keys.Alt) != 0 ? 0x12 : -1 };
+            foreach (int c in codes.Where(c => c >= 0))
+                state[c] = 0x80;
+            try
+            {
+                action();
+                Application.DoEvents();
+            }
+            finally
+            {
+                foreach (int c in codes.Where(c => c >= 0))
+                    state[c] = 0;
+            }
+        }
+
+        /// <summary>
+        /// Presses ("Down"), moves ("Move") or releases ("Up") the mouse on the control at the pixel.
+        /// </summary>
+        public static void Mouse(Control control, string what, Point pixel, MouseButtons button = MouseButtons.Left)
+        {
+            typeof(Control).GetMethod("OnMouse" + what, BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(control, new object[] { new MouseEventArgs(button, 1, pixel.X, pixel.Y, 0) });
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// Clicks the node's picture in its tree view (scrolled into sight first), with the
+        /// modifier keys held.
+        /// </summary>
+        public static void ClickNode(TreeNode node, Keys keys = Keys.None)
+        {
+            node.EnsureVisible();
+            Application.DoEvents();
+            Hold(keys, () => Mouse(node.TreeView, "Down", new Point(node.Bounds.X + 3, node.Bounds.Y + 3)));
+        }
+
+        /// <summary>
+        /// Chooses the page in the page chooser of the sub-window held in the named field.
+        /// </summary>
+        public void ShowPage(string subWindow, string page)
+        {
+            object window = Get<object>(subWindow);
+            var chooser = (ComboBox)window.GetType().GetField("cbPage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+            chooser.SelectedItem = page;
+            Application.DoEvents();
+        }
+
+        /// <summary>
         /// Calls a control's protected On... method, as the control does on user input, so that it
         /// raises its events (e.g. Raise(canvas, "OnKeyDown", new KeyEventArgs(Keys.Escape))).
         /// </summary>
-        public void Raise(Control control, string onMethod, EventArgs e)
+        public static void Raise(Control control, string onMethod, EventArgs e)
         {
             control.GetType().GetMethod(onMethod, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { e });
             Application.DoEvents();
@@ -87,40 +143,38 @@ namespace ProceduralMass.Tests
         /// Opens the control's context menu as a right click at the given point of it does (the
         /// window message that names the control as the menu's source).
         /// </summary>
-        public void ContextMenu(Control control, Point location)
+        public static void ContextMenu(Control control, Point location)
         {
             Point p = control.PointToScreen(location);
             var message = System.Windows.Forms.Message.Create(control.Handle, 0x007B, control.Handle, (IntPtr)((p.Y << 16) | (p.X & 0xFFFF)));
-            var args = new object[] { message };
-            control.GetType().GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, args);
+            control.GetType().GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { message });
             Application.DoEvents();
         }
 
         /// <summary>
-        /// A left-button mouse event at the canvas pixel of the world point (x, y).
+        /// The canvas pixel of the world point (x, y).
         /// </summary>
-        public void Mouse(PaintCanvas canvas, string onMethod, float x, float y)
+        public static Point Pixel(PaintCanvas canvas, float x, float y)
         {
-            Raise(canvas, onMethod, new MouseEventArgs(MouseButtons.Left, 1,
-                (int)Math.Round(canvas.XToScreen(x)), (int)Math.Round(canvas.YToScreen(y)), 0));
+            return new Point((int)Math.Round(canvas.XToScreen(x)), (int)Math.Round(canvas.YToScreen(y)));
         }
 
         /// <summary>
         /// Presses the left button at one world point, moves in four steps to another and releases.
         /// </summary>
-        public void Drag(PaintCanvas canvas, float x0, float y0, float x1, float y1)
+        public static void Drag(PaintCanvas canvas, float x0, float y0, float x1, float y1)
         {
-            Mouse(canvas, "OnMouseDown", x0, y0);
+            Mouse(canvas, "Down", Pixel(canvas, x0, y0));
             for (int i = 1; i <= 4; i++)
-                Mouse(canvas, "OnMouseMove", x0 + (x1 - x0) * i / 4, y0 + (y1 - y0) * i / 4);
-            Mouse(canvas, "OnMouseUp", x1, y1);
+                Mouse(canvas, "Move", Pixel(canvas, x0 + (x1 - x0) * i / 4, y0 + (y1 - y0) * i / 4));
+            Mouse(canvas, "Up", Pixel(canvas, x1, y1));
         }
 
         /// <summary>
         /// Enters the text in the property grid's row with the given label, as its text box commits
         /// it (Mono's grid entries take it through SetValue(object, out string)).
         /// </summary>
-        public void EditProperty(PropertyGrid grid, string label, object text)
+        public static void EditProperty(PropertyGrid grid, string label, object text)
         {
             GridItem item = grid.SelectedGridItem;
             while (item.Parent != null)
@@ -147,7 +201,7 @@ namespace ProceduralMass.Tests
         /// <summary>
         /// Clicks the button of the property grid's own toolbar that shows the tab of the given type.
         /// </summary>
-        public void SelectPropertyTab(PropertyGrid grid, Type tabType)
+        public static void SelectPropertyTab(PropertyGrid grid, Type tabType)
         {
             foreach (ToolStripItem button in FindAll<ToolStrip>(grid).SelectMany(t => t.Items.Cast<ToolStripItem>()))
             {
@@ -175,6 +229,10 @@ namespace ProceduralMass.Tests
             var open = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
             if (open == null || !answered.Add(open))
                 return;
+            // Mono keeps a file dialog's form and shows it again: once hidden, it is answered anew.
+            EventHandler hidden = null;
+            hidden = (s, a) => { if (!open.Visible) { answered.Remove(open); open.VisibleChanged -= hidden; } };
+            open.VisibleChanged += hidden;
             var buttons = FindAll<Button>(open).ToList();
             Action answer = null;
             var accept = buttons.FirstOrDefault(b => b.Text == "Open" || b.Text == "Save");
@@ -209,11 +267,7 @@ namespace ProceduralMass.Tests
                 answer = () => onDialog(open);
             }
             if (answer != null)
-            {
-                // Mono shows a file dialog in the same form each time it is opened: once answered,
-                // the form may be answered again when it is shown next.
-                open.BeginInvoke(new Action(() => { answer(); answered.Remove(open); }));
-            }
+                open.BeginInvoke(answer);
         }
 
         private static IEnumerable<T> FindAll<T>(Control parent) where T : Control

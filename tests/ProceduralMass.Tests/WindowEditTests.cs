@@ -109,20 +109,20 @@ namespace ProceduralMass.Tests
                 var rect = (MassRectangle)Shapes(w)[0];
 
                 // The centre moves the shape, a corner sizes it about the centre.
-                w.Drag(canvas, 0, 0, 1, 0.5f);
+                WindowDriver.Drag(canvas, 0, 0, 1, 0.5f);
                 Near(1, rect.X);
                 Near(0.5f, rect.Y);
-                w.Drag(canvas, 1.5f, 1, 2, 1.5f);
+                WindowDriver.Drag(canvas, 1.5f, 1, 2, 1.5f);
                 Near(2, rect.Size1);
                 Near(2, rect.Size2);
 
                 // Escape while dragging puts the corner back; undo then returns to before the
                 // corner drag.
-                w.Mouse(canvas, "OnMouseDown", 2, 1.5f);
-                w.Mouse(canvas, "OnMouseMove", 3, 2.5f);
+                WindowDriver.Mouse(canvas, "Down", WindowDriver.Pixel(canvas, 2, 1.5f));
+                WindowDriver.Mouse(canvas, "Move", WindowDriver.Pixel(canvas, 3, 2.5f));
                 Near(4, rect.Size1);
-                w.Raise(canvas, "OnKeyDown", new KeyEventArgs(Keys.Escape));
-                w.Mouse(canvas, "OnMouseUp", 3, 2.5f);
+                WindowDriver.Raise(canvas, "OnKeyDown", new KeyEventArgs(Keys.Escape));
+                WindowDriver.Mouse(canvas, "Up", WindowDriver.Pixel(canvas, 3, 2.5f));
                 Near(2, rect.Size1);
                 w.Click("tsbUndo");
                 rect = (MassRectangle)Shapes(w)[0];
@@ -134,7 +134,7 @@ namespace ProceduralMass.Tests
                 w.Click("tsbEdit");
                 Assert.True(w.Get<ToolStripButton>("tsbEdit").Checked);
                 w.Click("tsbEdit");
-                w.Drag(canvas, 1, 0.5f, 3, 3);
+                WindowDriver.Drag(canvas, 1, 0.5f, 3, 3);
                 Near(1, rect.X);
             }
         }
@@ -158,45 +158,45 @@ namespace ProceduralMass.Tests
                 Assert.Equal(CanvasSnapMode.Line, draw.CurrentSnapMode);
                 Assert.False(w.Get<ToolStripMenuItem>("tsmiSnapGrid").Checked);
                 // Line: the left side comes flush with the right side of the other rectangle.
-                w.Drag(canvas, 3, 0, 1.03f, 0.3f);
+                WindowDriver.Drag(canvas, 3, 0, 1.03f, 0.3f);
                 Near(1, rect.X);
                 Near(0.3f, rect.Y);
                 // Point: the pointer takes the other rectangle's corner coordinates.
                 w.Click("tsmiSnapPoint");
-                w.Drag(canvas, 1, 0.3f, 0.52f, 0.53f);
+                WindowDriver.Drag(canvas, 1, 0.3f, 0.52f, 0.53f);
                 Assert.Equal(0.5f, rect.X);
                 Assert.Equal(0.5f, rect.Y);
                 // Grid: 0.1 apart.
                 w.Click("tsmiSnapGrid");
-                w.Drag(canvas, 0.5f, 0.5f, 0.93f, 0.67f);
+                WindowDriver.Drag(canvas, 0.5f, 0.5f, 0.93f, 0.67f);
                 Assert.Equal(0.9f, rect.X, 4);
                 Assert.Equal(0.7f, rect.Y, 4);
                 w.Click("tsmiSnapGrid");
                 Assert.Equal(CanvasSnapMode.None, draw.CurrentSnapMode);
 
                 w.Click("tsmiLockDirectionHorizontalWorld");
-                w.Drag(canvas, 0.9f, 0.7f, 1.9f, 1.7f);
+                WindowDriver.Drag(canvas, 0.9f, 0.7f, 1.9f, 1.7f);
                 Near(1.9f, rect.X);
                 Near(0.7f, rect.Y);
                 w.Click("tsmiLockDirectionVerticalWorld");
-                w.Drag(canvas, 1.9f, 0.7f, 2.9f, 1.7f);
+                WindowDriver.Drag(canvas, 1.9f, 0.7f, 2.9f, 1.7f);
                 Near(1.9f, rect.X);
                 Near(1.7f, rect.Y);
                 // Turned a quarter, the local x axis is the world's y axis.
                 rect.Rotation = (float)(Math.PI / 2);
                 w.Click("tsmiLockDirectionHorizontalLocal");
-                w.Drag(canvas, 1.9f, 1.7f, 2.9f, 2.7f);
+                WindowDriver.Drag(canvas, 1.9f, 1.7f, 2.9f, 2.7f);
                 Near(1.9f, rect.X);
                 Near(2.7f, rect.Y);
                 w.Click("tsmiLockDirectionVerticalLocal");
-                w.Drag(canvas, 1.9f, 2.7f, 2.9f, 3.7f);
+                WindowDriver.Drag(canvas, 1.9f, 2.7f, 2.9f, 3.7f);
                 Near(2.9f, rect.X);
                 Near(2.7f, rect.Y);
                 Assert.Equal(new[] { false, false, false, false, true }, new[] { "tsmiLockDirectionAll",
                     "tsmiLockDirectionHorizontalWorld", "tsmiLockDirectionVerticalWorld", "tsmiLockDirectionHorizontalLocal",
                     "tsmiLockDirectionVerticalLocal" }.Select(n => w.Get<ToolStripMenuItem>(n).Checked).ToArray());
                 w.Click("tsmiLockDirectionAll");
-                w.Drag(canvas, 2.9f, 2.7f, 3.9f, 3.7f);
+                WindowDriver.Drag(canvas, 2.9f, 2.7f, 3.9f, 3.7f);
                 Near(3.9f, rect.X);
                 Near(3.7f, rect.Y);
             }
@@ -213,15 +213,15 @@ namespace ProceduralMass.Tests
                 var rect = (MassRectangle)Shapes(w)[0];
 
                 // Degrees in the grid, radians in the shape; the edit is taken as an undo step.
-                w.EditProperty(grid, "Rotation", "30");
+                WindowDriver.EditProperty(grid, "Rotation", "30");
                 Assert.Equal(Math.PI / 6, rect.Rotation, 4);
                 Assert.Equal(Math.PI / 6, w.Get<MassBuilding>("undoBuilding").Shapes[0].Rotation, 4);
-                w.EditProperty(grid, "Size1", "2.5");
+                WindowDriver.EditProperty(grid, "Size1", "2.5");
                 Assert.Equal(2.5f, rect.Size1);
                 Assert.Equal(2.5f, ((MassRectangle)w.Get<MassBuilding>("undoBuilding").Shapes[0]).Size1);
 
-                w.SelectPropertyTab(grid, typeof(LockedPropertyTab));
-                w.EditProperty(grid, "Rotation", "True");
+                WindowDriver.SelectPropertyTab(grid, typeof(LockedPropertyTab));
+                WindowDriver.EditProperty(grid, "Rotation", "True");
                 Assert.True(rect.GetLocked("Rotation"));
                 Assert.False(rect.GetLocked("X"));
             }
@@ -240,13 +240,12 @@ namespace ProceduralMass.Tests
                 var shapes = Shapes(w);
 
                 // A click on the thumbnail selects its shape for the canvas and the grid.
-                Rectangle bounds = tree.Nodes[0].Bounds;
-                w.Raise(tree, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, bounds.X + 10, bounds.Y + 10, 0));
+                WindowDriver.ClickNode(tree.Nodes[0]);
                 Assert.Same(shapes[0], w.Get<CanvasDraw>("canvasDraw").Shape);
                 Assert.Same(shapes[0], w.Get<PropertyGrid>("pgShape").SelectedObjects.Single());
 
-                w.Raise(tree, "OnPreviewKeyDown", new PreviewKeyDownEventArgs(Keys.Down));
-                w.Raise(tree, "OnKeyDown", new KeyEventArgs(Keys.Down));
+                WindowDriver.Raise(tree, "OnPreviewKeyDown", new PreviewKeyDownEventArgs(Keys.Down));
+                WindowDriver.Raise(tree, "OnKeyDown", new KeyEventArgs(Keys.Down));
                 Assert.Same(shapes[1], w.Get<CanvasDraw>("canvasDraw").Shape);
 
                 // The thumbnail: the shape's outline on the selection's highlight.
@@ -255,7 +254,7 @@ namespace ProceduralMass.Tests
                 {
                     g.Clear(Color.White);
                     var node = tree.Nodes[1];
-                    w.Raise(tree, "OnDrawNode", new DrawTreeNodeEventArgs(g, node, node.Bounds, TreeNodeStates.Selected));
+                    WindowDriver.Raise(tree, "OnDrawNode", new DrawTreeNodeEventArgs(g, node, node.Bounds, TreeNodeStates.Selected));
                     var colors = Enumerable.Range(node.Bounds.Left, 64).Select(x => bmp.GetPixel(x, node.Bounds.Top + 32).ToArgb()).ToList();
                     Assert.Contains(shapes[1].Color.ToArgb(), colors);
                     Assert.Contains(SystemColors.Highlight.ToArgb(), colors);

@@ -133,7 +133,7 @@ namespace ProceduralMass.Tests
 
                 w.OnDialog = f =>
                 {
-                    w.EditProperty(f.Controls.OfType<PropertyGrid>().Single(), "GridSize", "0.5");
+                    WindowDriver.EditProperty(f.Controls.OfType<PropertyGrid>().Single(), "GridSize", "0.5");
                     ((Button)f.AcceptButton).PerformClick();
                 };
                 try
@@ -183,9 +183,9 @@ namespace ProceduralMass.Tests
                 var canvas = w.Get<PaintCanvas>("pcMass");
                 w.Click("tsbResizeRef");
                 // The far corner scales about the near one, a drag inside moves the image.
-                w.Drag(canvas, 1, 0.5f, 2, 1);
+                WindowDriver.Drag(canvas, 1, 0.5f, 2, 1);
                 Assert.Equal(0.015, building.BitmapZoom, 3);
-                w.Drag(canvas, 0, 0, 1, 0);
+                WindowDriver.Drag(canvas, 0, 0, 1, 0);
                 Assert.Equal(0, building.BitmapPosition.X, 2);
 
                 w.Click("tsbUndo");
@@ -195,7 +195,7 @@ namespace ProceduralMass.Tests
                 Assert.False(w.Get<ToolStripButton>("tsbResizeRef").Checked);
                 using (Render(w)) { }
                 w.Click("tsbResizeRef");
-                w.Drag(canvas, 0, 0, 0, 1);
+                WindowDriver.Drag(canvas, 0, 0, 0, 1);
                 Assert.Equal(0.5, building.BitmapPosition.Y, 2);
             }
         }
@@ -259,7 +259,7 @@ namespace ProceduralMass.Tests
                 Assert.Equal(new Control[] { top, d3, w.Get<PaintCanvas>("pcGraph"), w.Get<PaintCanvas>("pcHierarchyGraph") },
                     sw.Select(s => s.Controls.Cast<Control>().Single(c => !(c is ComboBox))).ToArray());
                 // Choosing a page another pane shows swaps the two.
-                sw[0].Controls.OfType<ComboBox>().Single().SelectedItem = "3D View";
+                w.ShowPage("sw1", "3D View");
                 Assert.Same(sw[0], d3.Parent);
                 Assert.Same(sw[1], top.Parent);
                 Assert.Equal("Top View", sw[1].CurrentPage);
@@ -284,7 +284,7 @@ namespace ProceduralMass.Tests
                 // Reset from the view's context menu.
                 top.Zoom = 300;
                 top.Center = new PointF(1, 2);
-                w.ContextMenu(top, new Point(5, 5));
+                WindowDriver.ContextMenu(top, new Point(5, 5));
                 w.Click("tsmiViewerReset");
                 w.Get<ContextMenuStrip>("cmsViewer").Close();
                 Assert.Equal(100, top.Zoom);
