@@ -257,11 +257,11 @@ namespace ProceduralMass.Tests
 
                 w.Click("tsmi4Win");
                 Assert.Equal(new Control[] { top, d3, w.Get<PaintCanvas>("pcGraph"), w.Get<PaintCanvas>("pcHierarchyGraph") },
-                    sw.Select(s => s.Controls.Cast<Control>().Single(c => !(c is ComboBox))).ToArray());
+                    sw.Select(s => s.Controls.Cast<Control>().Single(c => !(c is ComboBox)).Controls[0]).ToArray());
                 // Choosing a page another pane shows swaps the two.
                 w.ShowPage("sw1", "3D View");
-                Assert.Same(sw[0], d3.Parent);
-                Assert.Same(sw[1], top.Parent);
+                Assert.Same(sw[0], d3.Parent.Parent);
+                Assert.Same(sw[1], top.Parent.Parent);
                 Assert.Equal("Top View", sw[1].CurrentPage);
                 // The 3-D view draws the building in its pane.
                 using (var bmp = new Bitmap(d3.Width, d3.Height))
@@ -308,6 +308,8 @@ namespace ProceduralMass.Tests
                 using (var image = new Bitmap(topFile))
                 {
                     Assert.Equal(top.Size, image.Size);
+                    // The whole canvas is drawn, from its top row on.
+                    Assert.Equal(255, image.GetPixel(0, 0).A);
                     Assert.Contains(Enumerable.Range(0, image.Width).Select(x => image.GetPixel(x, image.Height / 2)),
                         c => c.ToArgb() != Color.White.ToArgb());
                 }

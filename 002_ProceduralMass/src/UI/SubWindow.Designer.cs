@@ -29,6 +29,7 @@ namespace ProceduralMass.UI
         private void InitializeComponent()
         {
             this.cbPage = new System.Windows.Forms.ComboBox();
+            this.pnContent = new System.Windows.Forms.Panel();
             this.SuspendLayout();
             // 
             // cbPage
@@ -39,9 +40,15 @@ namespace ProceduralMass.UI
             this.cbPage.TabIndex = 0;
             this.cbPage.SelectedIndexChanged += new System.EventHandler(this.cbPage_SelectedIndexChanged);
             // 
+            // pnContent
+            // 
+            this.pnContent.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.pnContent.Name = "pnContent";
+            // 
             // SubWindow
             // 
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Controls.Add(this.pnContent);
             this.Controls.Add(this.cbPage);
             this.Name = "SubWindow";
             this.ResumeLayout(false);
@@ -50,5 +57,6 @@ namespace ProceduralMass.UI
         #endregion
 
         private System.Windows.Forms.ComboBox cbPage;
+        private System.Windows.Forms.Panel pnContent;
     }
 }

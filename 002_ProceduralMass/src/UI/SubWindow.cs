@@ -76,17 +76,17 @@ namespace ProceduralMass.UI
         }
 
         /// <summary>
-        /// Shows the control filling the window below the page chooser, in place of the one shown
-        /// before. The caller removes the control from its old parent first.
+        /// Shows the control filling the panel below the page chooser, in place of the one shown
+        /// before, so that its Bounds start at (0, 0) as the snapshots that draw it by its Bounds
+        /// expect. The caller removes the control from its old parent first.
         /// </summary>
         public void SetContent(Control content)
         {
-            if (this.content != null && this.content.Parent == this)
-                Controls.Remove(this.content);
+            if (this.content != null && this.content.Parent == pnContent)
+                pnContent.Controls.Remove(this.content);
             this.content = content;
             content.Dock = DockStyle.Fill;
-            Controls.Add(content);
-            content.BringToFront();
+            pnContent.Controls.Add(content);
         }
 
         private bool ShownElsewhere(string page)
