@@ -4,8 +4,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using ProceduralMass.Mass;
 using ProceduralMass.Common;
+using ProceduralMass.Mass;
 using ProceduralMass.Mass.Shape;
 using ProceduralMass.UI;
 using Xunit;
@@ -119,8 +119,8 @@ namespace ProceduralMass.Tests
                 Assert.Equal(0f, energyL[2]);
                 Assert.Equal(0.25 * 0.015, energyRing[1], 5);
                 Assert.True(energyRing[2] > 0);
-                // The command line scores the same building with the same three weighted terms,
-                // averaged.
+                // The command line scores the same building with the same weighted heat and area
+                // terms (and no courtyard, which the L has not), averaged.
                 string text = Path.Combine(dir, "l.txt"), score = Path.Combine(dir, "score.txt");
                 File.WriteAllText(text, "2\n3\t1.5\t4\t1\t0\t3\n1.5\t4\t1\t4\t0\t3\n");
                 CommandLine.CalEnergy(text, parcel, score);
