@@ -361,6 +361,13 @@ namespace ProceduralMass.MassVariation {
 		private void tsbSimulatedAnnealingLog_Click(object sender, EventArgs e) {
 			if (ofdOpen.ShowDialog() == DialogResult.OK &&
 				sfdSave.ShowDialog() == DialogResult.OK) {
+				System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+				doc.Load(ofdOpen.FileName);
+				parcels = Parcel.LoadList(doc.DocumentElement);
+				tsbShowParcel.Checked = true;
+				Common.VisualManager.ShowParcel = true;
+				this.UpdateViewer();
+
 				sa.Energies.Clear();
 				if (parcels[0].ConfigNode != null) {
 					XmlNodeList xnl = parcels[0].ConfigNode.SelectNodes("Energy");
@@ -470,13 +477,6 @@ namespace ProceduralMass.MassVariation {
 						tei.Max = Utility.XmlIO.GetAttributeFloat(xn, "Max");
 					}
 				}
-
-				System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-				doc.Load(ofdOpen.FileName);
-				parcels = Parcel.LoadList(doc.DocumentElement);
-				tsbShowParcel.Checked = true;
-				Common.VisualManager.ShowParcel = true;
-				this.UpdateViewer();
 
 				sa.logFilename = Path.Combine(
 					Path.GetDirectoryName(sfdSave.FileName),

@@ -35,7 +35,7 @@ namespace ProceduralMass.Variation
             /// <summary>
             /// The shape the operation works on; -1 for an add.
             /// </summary>
-            public int Index = -1;
+            public int Index;
             public PointF Position;
             public SizeF Size;
             public float Rotation;
