@@ -8,6 +8,7 @@ using ProceduralMass.Common;
 using ProceduralMass.Mass;
 using ProceduralMass.Mass.Shape;
 using ProceduralMass.Variation;
+using ProceduralMass.Variation.EnergyItems;
 using Xunit;
 
 namespace ProceduralMass.Tests
@@ -128,6 +129,128 @@ namespace ProceduralMass.Tests
                 w.Click("tsbShowParcel");
                 Assert.False(VisualManager.ShowAllBuildings || VisualManager.ShowParcel);
             }
+        }
+
+        /// <summary>
+        /// The time-bounded annealing as the window has it, bounded by a fifth of a second instead
+        /// of the 640 s its handler sets for each of its ten trials.
+        /// </summary>
+        private class QuickAnnealing : SimulatedAnnealingTime
+        {
+            public override MassBuilding Generate(Parcel parcel)
+            {
+                StopTime = 200;
+                return base.Generate(parcel);
+            }
+        }
+
+        /// <summary>
+        /// The area column of stat.csv: the weight (second toolbar parameter) times the gap between
+        /// the building's coverage of the parcel and the target, the sample's coverage 6 / 12.
+        /// </summary>
+        private static float AreaColumn(MassBuilding building)
+        {
+            var union = new UnionShape { Building = building }.GetBoundaryUnion(true)[0];
+            return 0.25f * Math.Abs(ProceduralMass.Utility.Geometry.Area.CalArea(union.Item1, union.Item2) / 12 - 0.5f);
+        }
+
+        [Fact]
+        public void CompareGeneratesOptimisesAndTabulatesEachRun()
+        {
+            string dir = WindowGraphTests.Dir("pm_wcmp");
+            using (var w = new WindowDriver())
+            {
+                string parcelFile = ParcelAndSample(w, dir);
+                string sampleFile = Path.Combine(dir, "sample.xml");
+                w.Click("tsbSave", sampleFile);
+                // The parcel to build on carries the energy weights in its Config node.
+                var doc = new XmlDocument();
+                doc.Load(parcelFile);
+                var config = doc.DocumentElement.FirstChild.AppendChild(doc.CreateElement("Config"));
+                foreach (string name in new[] { "ShapeNumber", "BoundaryEdgeNumber", "OutlineHoleNumber", "Height", "Rotation", "Parcel", "CourtyardNumber", "Area", "Thickness" })
+                {
+                    var e = (XmlElement)config.AppendChild(doc.CreateElement("Energy"));
+                    e.SetAttribute("Name", name);
+                    e.SetAttribute("Weight", "1");
+                }
+                string target = Path.Combine(dir, "target.xml");
+                doc.Save(target);
+                var parcel = Parcel.LoadList(doc.DocumentElement)[0];
+                w.Click("tsbAllBuildings");
+                // One optimisation step a run: each step solves a QP in Octave (about 0.1 s), and
+                // the handlers' 100 steps for 100 (or 10) runs would take some 20 minutes.
+                w.Get<ConstrainedGradientOptimization>("cgo").StepCount = 1;
+
+                w.Click("tsbCompare", parcelFile, target, sampleFile);
+                Assert.Equal("Save?", w.Messages.Single());
+                var sa = w.Get<SimulatedAnnealing>("sa");
+                Assert.Equal(9, sa.Energies.Count);
+                string[] rows = File.ReadAllLines(Path.Combine(dir, "stat.csv"));
+                Assert.Equal(100, rows.Length);
+                for (int i = 0; i < 100; i++)
+                {
+                    float[] c = rows[i].Split(',').Select(float.Parse).ToArray();
+                    Assert.Equal(10, c.Length);
+                    string run = Path.Combine(dir, "sample_" + i.ToString("00"));
+                    MassBuilding generated = Load(run + "_1.xml"), optimised = Load(run + "_2.xml");
+                    AssertAnnealed(sa, generated, parcel);
+                    Assert.NotEqual(generated.Shapes.Select(s => s.X), optimised.Shapes.Select(s => s.X));
+                    // Height, area and courtyard columns, then their total shifted by 1 and divided
+                    // by 3, before and after.
+                    Assert.Equal(AreaColumn(generated), c[1], 3);
+                    Assert.Equal(AreaColumn(optimised), c[5], 3);
+                    Assert.Equal((c[0] + c[1] + c[2]) / 3, c[3], 4);
+                    Assert.Equal((c[4] + c[5] + c[6]) / 3, c[7], 4);
+                    Assert.True(File.Exists(run + "_1_TopView.png") && File.Exists(run + "_2_3D.png"));
+                }
+
+                w.Set("sat", new QuickAnnealing());
+                w.Messages.Clear();
+                w.Click("tsbCompare2", parcelFile, target, sampleFile);
+                Assert.Equal("Save?", w.Messages.Single());
+                var sat = w.Get<SimulatedAnnealingTime>("sat");
+                rows = File.ReadAllLines(Path.Combine(dir, "stat.csv"));
+                Assert.Equal(10, rows.Length);
+                for (int i = 0; i < 10; i++)
+                {
+                    float[] c = rows[i].Split(',').Select(float.Parse).ToArray();
+                    Assert.Equal(12, c.Length);
+                    string run = Path.Combine(dir, "sample_" + i.ToString("00"));
+                    MassBuilding generated = Load(run + "_1.xml"), optimised = Load(run + "_2.xml");
+                    // The annealing energy of the building before and after optimising.
+                    Assert.Equal(Energy(sat, generated, parcel), c[4], 3);
+                    Assert.Equal(Energy(sat, optimised, parcel), c[9], 3);
+                    Assert.Equal(AreaColumn(generated), c[1], 3);
+                    Assert.Equal(AreaColumn(optimised), c[6], 3);
+                    Assert.Equal((c[5] + c[6] + c[7]) / 3, c[8], 4);
+                    // The annealing ran for its time bound.
+                    Assert.InRange(c[10], 0.2f, 5f);
+                }
+                Assert.Equal(Load(Path.Combine(dir, "sample_09_2.xml")).Shapes.Select(s => s.Y),
+                    w.Get<List<MassBuilding>>("allBuildings").Single().Shapes.Select(s => s.Y));
+                w.Click("tsbAllBuildings");
+                w.Click("tsbShowParcel");
+                Assert.False(VisualManager.ShowAllBuildings || VisualManager.ShowParcel);
+            }
+        }
+
+        /// <summary>
+        /// After a rejected step the thickness item proposes again to delete one of its earlier
+        /// candidates; when none of them is left in the building, the proposal still names one of
+        /// its shapes, which the annealing's delete takes by index.
+        /// </summary>
+        [Fact]
+        public void ThicknessReProposalOfALostCandidateNamesAShapeOfTheBuilding()
+        {
+            var building = new MassBuilding();
+            building.AddShape(MassShape.Create(MassShapeType.Rectangle), false);
+            var lost = MassShape.Create(MassShapeType.Rectangle);
+            lost.X = 5;
+            var item = new ThicknessEnergyItem { Weight = 1, oldCands = new List<MassShape> { lost } };
+            SimulatedAnnealing.SpecialOperation op;
+            item.ReProposal(building, null, out op, new float[4]);
+            Assert.Equal(1, op.OP);
+            Assert.InRange(op.Index, 0, building.Shapes.Count - 1);
         }
     }
 }
