@@ -78,6 +78,7 @@ namespace ProceduralMass.MassVariation
             this.shadowsByBuilding.Clear();
             this.shadowsByBuildingActual.Clear();
             this.shadowsInner.Clear();
+            this.shadowsTotalArea.Clear();
             // This loop assumes parcels[t] belongs to allBuildings[t], so both lists must have the
             // same length and order.
             for (int t = 0; t < this.allBuildings.Count; t++)
