@@ -50,7 +50,7 @@ namespace ProceduralMass.MassVariation {
 
 					Tuple<PointF[][], bool[]> unionShadow = null;
 					for (int j = 0; j < baseShadow.Count; j++)
-						if (allBuildings.IndexOf(mb) != j - fixedBuildings.Count &&
+						if (allBuildings.IndexOf(mb) != j &&
 							IsInFront(parcels[j], parcels[allBuildings.IndexOf(mb)], Math.Atan2(sd.LightDirection.Y, sd.LightDirection.X))) {
 							if (unionShadow == null) unionShadow = baseShadow[j][i];
 							else unionShadow = Utility.Geometry.BooleanShape.UnionPolygon(
