@@ -10,14 +10,13 @@ using ProceduralMass.Common;
 using ProceduralMass.Mass;
 using ProceduralMass.Mass.Shape;
 using ProceduralMass.Variation;
-using ProceduralMass.Variation.VariationItems;
 using Xunit;
 
 namespace ProceduralMass.Tests
 {
     // The optimisation and variation jobs on the loaded building set (jobs 45, 47-50, 55). Their
     // QPs go through octave-cli, one call per solve, so the inputs keep the solves few.
-    public class WindowOptimizationTests
+    public class WindowOptimizationTests : IDisposable
     {
         /// <summary>
         /// The window with a set of buildings of the given height, building i at Y = -8 i on its
@@ -28,6 +27,11 @@ namespace ProceduralMass.Tests
         private static WindowDriver Setup(string dir, int count, string layout, float height = 1)
         {
             var w = new WindowDriver();
+            // Four windows, the first dragged small: the views the jobs snapshot are small.
+            w.Click("tsmi4Win");
+            w.Get<SplitContainer>("scMain").SplitterDistance = 240;
+            w.Get<SplitContainer>("scLeft").SplitterDistance = 160;
+            Application.DoEvents();
             var r = WindowGraphTests.Squares(w, layout == "u" ? 3 : layout == "bar" ? 2 : 1).Shapes.Cast<MassRectangle>().ToList();
             var parcels = new List<string>();
             var buildings = new List<string>();
@@ -113,7 +117,11 @@ namespace ProceduralMass.Tests
             return building.Shapes.Cast<MassRectangle>().SelectMany(r => new[] { r.X, r.Y, r.Size1, r.Size2 }).ToArray();
         }
 
-        private static void Off()
+        /// <summary>
+        /// The loads show all buildings and the parcels, and the jobs fill the shapes: the
+        /// display is set back for the tests that follow.
+        /// </summary>
+        public void Dispose()
         {
             VisualManager.ShowAllBuildings = VisualManager.ShowParcel = VisualManager.Fill = false;
         }
@@ -149,7 +157,6 @@ namespace ProceduralMass.Tests
                 // The item's steps are projected into the parcel.
                 var parcel = w.Get<List<Parcel>>("parcels")[0];
                 Assert.All(w.Get<List<MassBuilding>>("allBuildings")[0].Shapes, s => Assert.True(parcel.IsInside(s)));
-                Off();
             }
         }
 
@@ -176,7 +183,6 @@ namespace ProceduralMass.Tests
                 open = Assert.Single(courtyards);
                 double value = go.CalCurrentCourtyardValue(open.Item1, open.Item2);
                 Assert.InRange(value, 0.1245, 0.125);
-                Off();
             }
         }
 
@@ -184,7 +190,8 @@ namespace ProceduralMass.Tests
         public void ShadowOptimisationMovesTheShadedBuildingOutOfItsNeighboursShadow()
         {
             string dir = WindowGraphTests.Dir("pm_wopt_shadow");
-            // Sun at 45 degrees from +Y: building 1, 8 high, shades building 0 up to Y = 0.5.
+            // Light 45 degrees high towards +Y (azimuth 90): building 1, 8 high, shades building 0
+            // up to Y = 0.5.
             using (var w = Setup(dir, 2, "bar", 8))
             {
                 w.Get<ToolStripTextBox>("tstbShadow2").Text = "90";
@@ -202,7 +209,6 @@ namespace ProceduralMass.Tests
                 Assert.Equal(Saved(Path.Combine(dir, "set.xml"))[1], X(buildings[1]));
                 Assert.All(buildings[0].Shapes.Cast<MassRectangle>(), r => Assert.True(r.Y - r.Size2 / 2 > 0.45));
                 Assert.True(File.Exists(Path.Combine(dir, "shadow_99_TopView.png")));
-                Off();
             }
         }
 
@@ -220,7 +226,6 @@ namespace ProceduralMass.Tests
                 Assert.Equal(new[] { 0, 4 / 22.5, 4 / 22.5, 3.5 }, rows[0].Select(Num).ToArray(), new Close());
                 Assert.True(Num(rows[100][3]) < 3.5);
                 Assert.True(File.Exists(Path.Combine(dir, "all_99_3D.png")));
-                Off();
             }
             using (var w = Setup(dir, 2, "bar", 8))
             {
@@ -245,7 +250,6 @@ namespace ProceduralMass.Tests
                 for (int b = 0; b < 2; b++)
                     for (int k = 2; k < before[b].Length; k += 4)
                         Assert.True(after[b][k] < before[b][k] && after[b][k + 1] < before[b][k + 1]);
-                Off();
             }
             // The energies a shrink starts from depend only on the set, not on what ran before.
             File.Copy(Path.Combine(dir, "test_00.xml"), Path.Combine(dir, "start.xml"));
@@ -256,7 +260,6 @@ namespace ProceduralMass.Tests
                 w.Click("tsbLoadAllBuildings", Path.Combine(dir, "start.xml"));
                 w.Click("tsbShrink", Path.Combine(dir, "shrink2.xml"));
                 Assert.Equal(shrink, Csv(Path.Combine(dir, "shrink2_Function.csv"))[1]);
-                Off();
             }
         }
 
@@ -290,7 +293,6 @@ namespace ProceduralMass.Tests
                 Assert.Equal(24 * steps, Directory.GetFiles(dir, "log_*_I_*.xml").Length);
                 Assert.Equal(16 * steps, Directory.GetFiles(dir, "log_*_L_*.xml").Length);
                 Assert.True(File.Exists(Path.Combine(dir, last + "_0_TopView.png")));
-                Off();
             }
 
             // A rectangle on its own outline cannot move: every round gives it back unchanged.
@@ -307,7 +309,6 @@ namespace ProceduralMass.Tests
                 Assert.All(rows.Skip(2), r => Assert.Equal(rows[1].Take(4).Select(Num), r.Take(4).Select(Num), new Close()));
                 Assert.All(rows.Skip(2), r => Assert.Equal(0, Num(r[4])));
                 Assert.Equal(Saved(Path.Combine(dir, "set.xml")), Saved(Path.Combine(dir, "var_99.xml")));
-                Off();
             }
         }
 
@@ -336,7 +337,6 @@ namespace ProceduralMass.Tests
                 Assert.Equal(102, var.Length);
                 Assert.All(var.Skip(2), r => Assert.Equal(0, Num(r[6])));
                 Assert.Equal(Saved(Path.Combine(dir, "set.xml")), Saved(Path.Combine(dir, "var", "var_99.xml")));
-                Off();
             }
         }
     }
