@@ -152,6 +152,12 @@ namespace ProceduralMass.MassVariation
                 ai.GenerateExpression();
                 ai.GenerateGradient();
                 ai.GenerateHessian();
+                // The shadows shown on the top view are those si computes for building 0.
+                si.Building = allBuildings[0];
+                si.Shadow = shadowsByBuilding[0];
+                si.InnerShadows = shadowsInner[0];
+                si.TotalArea = shadowsTotalArea[0];
+                si.GenerateExpression();
                 shadowsByBuildingActual.Add(si.ShadowActual);
 
               
