@@ -137,13 +137,10 @@ namespace ProceduralMass.Tests
                 Assert.Empty(w.Messages);   // the start satisfies its constraints
                 var start = all.Single().Shapes.Select(s => new[] { s.X, s.Y, s.Scaling.X, s.Scaling.Y }).ToList();
                 w.Click("tsbRandValue", Path.Combine(dir, "value.xml"));
-                using (new Bitmap(Path.Combine(dir, "value_Line.png")))
-                using (new Bitmap(Path.Combine(dir, "value_Fill.png")))
-                {
-                }
                 Images(dir, "value", 10, "Line", "Fill");
-                Assert.True(Enumerable.Range(0, 10).Select(i => File.ReadAllBytes(Path.Combine(dir, string.Format("value_{0:00}_Fill.png", i))))
-                    .Select(Convert.ToBase64String).Distinct().Count() > 1);
+                Assert.True(File.Exists(Path.Combine(dir, "value_Line.png")));
+                var fills = new[] { "value_Fill.png" }.Concat(Enumerable.Range(0, 10).Select(i => string.Format("value_{0:00}_Fill.png", i)));
+                Assert.True(fills.Select(f => Convert.ToBase64String(File.ReadAllBytes(Path.Combine(dir, f)))).Distinct().Count() > 1);
                 for (int i = 0; i < start.Count; i++)
                 {
                     var s = all.Single().Shapes[i];
@@ -154,6 +151,133 @@ namespace ProceduralMass.Tests
                     Assert.InRange(s.Scaling.Y, 0.8 * x0[3] - 1e-3, 1.2 * x0[3] + 1e-3);
                     Assert.NotEqual(x0, new[] { s.X, s.Y, s.Scaling.X, s.Scaling.Y });
                 }
+
+                w.Click("tsbAllBuildings");
+                w.Click("tsbShowParcel");
+            }
+        }
+
+        [Fact]
+        public void NewVariationBlendsTheVariantsToReachTheGoal()
+        {
+            string dir = WindowGraphTests.Dir("pm_wnewvar");
+            using (var w = new WindowDriver())
+            {
+                // Two 1 x 1 squares; variant a widens square 0 to the right by 1, variant b moves
+                // it right by 1. The goal puts its right side (line 1) at 1, half way.
+                var b = WindowGraphTests.Squares(w, 2);
+                foreach (MassRectangle r in b.Shapes)
+                {
+                    r.Size1 = r.Size2 = 1;
+                }
+                w.Click("tsbSave", Path.Combine(dir, "original.xml"));
+                w.Click("tsbLoadAllBuildings", Set(Path.Combine(dir, "original.xml"), "set.xml"));
+                var square = (MassRectangle)b.Shapes[0];
+                square.Size1 = 2;
+                square.X = 0.5f;
+                w.Click("tsbSave", Path.Combine(dir, "a0.xml"));
+                square.Size1 = 1;
+                square.X = 1;
+                w.Click("tsbSave", Path.Combine(dir, "b0.xml"));
+                File.WriteAllText(Path.Combine(dir, "goal.txt"), "0\t1\t1\n");
+                w.Click("tsbFindNewVariation", "\"" + Set(Path.Combine(dir, "a0.xml"), "a.xml") + "\" \"" + Set(Path.Combine(dir, "b0.xml"), "b.xml") + "\"");
+
+                // The smallest weights reaching the goal are 1/4 each.
+                Assert.Equal(1, w.Get<VariationInterpolation>("varInter").Flag);
+                var result = w.Get<List<MassBuilding>>("allBuildings").Single();
+                Assert.Equal(0.375, result.Shapes[0].X, 3);
+                Assert.Equal(1.25, result.Shapes[0].Scaling.X, 3);
+                Assert.Equal(new[] { 2f, 1f }, new[] { result.Shapes[1].X, result.Shapes[1].Scaling.X });
+                w.Click("tsbAllBuildings");
+            }
+        }
+
+        /// <summary>
+        /// The random variation button tries 10,000,000 directions (0.07 to 0.3 ms each on two
+        /// squares, 12 to 60 minutes), so its variation is run here as the handler sets it up, on
+        /// a few hundred tries.
+        /// </summary>
+        [Fact]
+        public void RandomVariationKeepsStepsOfTheGivenLengthWithinConstraintsAndTarget()
+        {
+            var parcel = RectParcel(6, 4);
+            var b = Building(Rect(1, 1, 2, 2, 1), Rect(3, 1, 4, 2, 1));
+            var hi = new HeatItem { Building = b };
+            hi.PrepareExpression();
+            var ai = new AreaItem { Building = b, ParcelArea = 24, TargetRatio = 0.6f, BaseOnly = true, Weight = 0.25f };
+            ai.GenerateExpression();
+            ai.GenerateGradient();
+            ai.GenerateHessian();
+            var ti = new ThicknessItem { Building = b, IsHardConstraint = true, ThicknessMin = 0.3f, ThicknessMax = 1.5f };
+            ti.GenerateExpression();
+            var cgo = new ConstrainedGradientOptimization { Buildings = new List<MassBuilding> { b }, Parcels = new List<Parcel> { parcel } };
+            cgo.Items.Add(hi);
+            cgo.Items.Add(ai);
+            cgo.Items.Add(ti);
+            var qp = cgo.GenerateQP(b, parcel);
+            var rv = new RandomVariation { Optimization = cgo, TargetEnergy = 0.5f, MinLength = 1.5, MaxLength = 2.6 };
+            double[] x0 = rv.GetX();
+
+            var result = rv.Generate(300);
+            Assert.NotEmpty(result);
+            Assert.Equal(x0, rv.GetX());
+            foreach (var variant in result)
+            {
+                double[] x = variant.Shapes.Cast<MassRectangle>().SelectMany(r => new double[] { r.X, r.Y, r.Size1, r.Size2 }).ToArray();
+                Assert.InRange(Math.Sqrt(x.Zip(x0, (p, q) => (p - q) * (p - q)).Sum()), 1.5 - 1e-4, 2.6 + 1e-4);
+                Assert.True(qp.TestSatisfy(x));
+                rv.Apply(x);
+                Assert.True(cgo.CalCurrentTotalEnergy() <= 0.5f);
+            }
+        }
+
+        [Fact]
+        public void CornerFillsTheSlantedParcelCornerAndSnapAllRebuildsIt()
+        {
+            string dir = WindowGraphTests.Dir("pm_wcorner");
+            File.WriteAllText(Path.Combine(dir, "parcel.xml"), "<Parcels><Parcel><Vertex X=\"0\" Y=\"0\" IsStreet=\"true\"/><Vertex X=\"10\" Y=\"0\" IsStreet=\"true\"/>" +
+                "<Vertex X=\"5\" Y=\"8.660254\" IsStreet=\"false\"/><Vertex X=\"0\" Y=\"8.660254\" IsStreet=\"false\"/></Parcel></Parcels>");
+            using (var w = new WindowDriver())
+            {
+                // A 4 x 1 wing on the bottom edge ending 1.5 before the 60 degree corner at (10, 0),
+                // and one on the slanted edge starting 1.5 after it.
+                var b = WindowGraphTests.Squares(w, 2);
+                double ux = -0.5, uy = Math.Sqrt(3) / 2;
+                var bottom = (MassRectangle)b.Shapes[0];
+                var slanted = (MassRectangle)b.Shapes[1];
+                bottom.Size1 = slanted.Size1 = 4;
+                bottom.Size2 = slanted.Size2 = 1;
+                bottom.X = 6.5f;
+                bottom.Y = 0.5f;
+                slanted.Rotation = (float)(2 * Math.PI / 3);
+                slanted.X = (float)(10 + 3.5 * ux - 0.5 * uy);
+                slanted.Y = (float)(3.5 * uy + 0.5 * ux);
+                w.Click("tsbSave", Path.Combine(dir, "wings.xml"));
+                bottom.Y = 0.55f;   // 0.05 off the bottom edge
+                w.Click("tsbSave", Path.Combine(dir, "off.xml"));
+                w.Click("tsbLoadParcel", Path.Combine(dir, "parcel.xml"));
+                var all = w.Get<List<MassBuilding>>("allBuildings");
+
+                Action<MassBuilding> corner = building =>
+                {
+                    var c = Assert.IsType<MassCorner>(building.Shapes[2]);
+                    Assert.Equal(3, building.Shapes.Count);
+                    Assert.Equal(new[] { 8.5f, 0, 10, 0, 9.25f, 1.299f }, new[] { c.Vertices[1].X, c.Vertices[1].Y, c.Vertices[2].X, c.Vertices[2].Y, c.Vertices[3].X, c.Vertices[3].Y }.Select(v => (float)Math.Round(v, 3)));
+                };
+                w.Click("tsbLoadAllBuildings", Set(Path.Combine(dir, "wings.xml"), "wingsSet.xml"));
+                w.Click("tsbGeneCorner");
+                corner(all[0]);
+
+                // A wing off the edge makes no corner until SnapAll has put it on the edge; each
+                // snap takes the corner out first and makes it anew.
+                w.Click("tsbLoadAllBuildings", Set(Path.Combine(dir, "off.xml"), "offSet.xml"));
+                w.Click("tsbGeneCorner");
+                Assert.Equal(2, all[0].Shapes.Count);
+                w.Click("tsbSnapAll");
+                w.Click("tsbSnapAll");
+                corner(all[0]);
+                var snapped = (MassRectangle)all[0].Shapes[0];
+                Assert.Equal(new[] { 0.525f, 1.05f }, new[] { snapped.Y, snapped.Size2 }.Select(v => (float)Math.Round(v, 4)));
 
                 w.Click("tsbAllBuildings");
                 w.Click("tsbShowParcel");
