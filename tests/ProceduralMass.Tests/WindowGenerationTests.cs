@@ -86,11 +86,13 @@ namespace ProceduralMass.Tests
                 float dx = Math.Abs(b.Shapes[1].X - b.Shapes[0].X), dy = Math.Abs(b.Shapes[1].Y - b.Shapes[0].Y);
                 Assert.True(Math.Abs(dx - 2) < 1e-4 && dy <= 1 || Math.Abs(dy - 2) < 1e-4 && dx <= 1);
                 var canvas = w.Get<ProceduralMass.UI.PaintCanvas>("pcMass");
-                Point inside = WindowDriver.Pixel(canvas, b.Shapes[0].X + 0.5f, b.Shapes[0].Y + 0.5f);
+                // Points inside the first square (a parcel or grid line may cross one of them).
+                var inside = new[] { -0.3f, 0.3f }.SelectMany(ox => new[] { -0.3f, 0.3f }
+                    .Select(oy => WindowDriver.Pixel(canvas, b.Shapes[0].X + ox, b.Shapes[0].Y + oy))).ToArray();
                 using (var line = new Bitmap(Path.Combine(dir, "gene_99_Line.png")))
                 using (var fill = new Bitmap(Path.Combine(dir, "gene_99_Fill.png")))
                 {
-                    Assert.NotEqual(line.GetPixel(inside.X, inside.Y).ToArgb(), fill.GetPixel(inside.X, inside.Y).ToArgb());
+                    Assert.Contains(inside, p => line.GetPixel(p.X, p.Y).ToArgb() != fill.GetPixel(p.X, p.Y).ToArgb());
                 }
 
                 // 2: the last of the 100 annealed buildings is rebuilt from its line of Seed.txt.
