@@ -16,9 +16,10 @@ namespace ProceduralMass.Tests
 {
     /// <summary>
     /// The city pipelines (create city passes 1, 0 and 2, variants 1.2 and high-rise, time lapse) on
-    /// a 6 x 4 parcel and a sample of two rectangles. Their optimisation runs 100 steps per set and
-    /// ten sets; the step weights of heat, area and courtyard (tstbParam1-3) are set to 0 so that
-    /// the steps end at once.
+    /// small parcels and a sample of two rectangles. Their optimisation runs 100 steps per set, ten
+    /// sets, each step a QP solved by Octave; the step weights of heat, area and courtyard
+    /// (tstbParam1-3) are set to 0, so that only the terms they leave (the variants' height ratio)
+    /// call the solver.
     /// </summary>
     public class WindowCityTests
     {
@@ -34,34 +35,60 @@ namespace ProceduralMass.Tests
         }
 
         /// <summary>
-        /// Saves the parcel [x0, x0 + 6] x [0, 4] through the window: Save Parcel writes the outline
-        /// of the building.
+        /// Saves the parcel [x0, x0 + width] x [0, depth] through the window: Save Parcel writes the
+        /// outline of the building.
         /// </summary>
-        private static string SaveParcel(WindowDriver w, string file, float x0)
+        private static string SaveParcel(WindowDriver w, string file, float x0, float width = 6, float depth = 4)
         {
             w.Click("tsbNew");
             w.Click("tsmiAddRectangle");
-            Rect(w.Get<MassBuilding>("building").Shapes[0], x0, 0, x0 + 6, 4, 1);
+            Rect(w.Get<MassBuilding>("building").Shapes[0], x0, 0, x0 + width, depth, 1);
             w.Click("tsbSaveParcel", file);
             return file;
         }
 
         /// <summary>
-        /// Saves the sample set through the window: one L of a 4 x 1 wing of 3 floors and a 1 x 1
-        /// block of the given floors on the parcel at 0, 5 of its 24 covered.
+        /// Saves the sample set through the window: one L of a wing of 3 floors and a 1 x 1 block of
+        /// the given floors on it. By default the wing is 4 x 1 and the L covers 5 of the 24 of the
+        /// parcel at 0.
         /// </summary>
-        private static string SaveSample(WindowDriver w, string file, int floors)
+        private static string SaveSample(WindowDriver w, string file, int floors, float x0 = 1, float y0 = 1, float length = 4)
         {
             w.Click("tsbNew");
             w.Click("tsmiAddRectangle");
             w.Click("tsmiAddRectangle");
             var building = w.Get<MassBuilding>("building");
-            Rect(building.Shapes[0], 1, 1, 5, 2, 3);
-            Rect(building.Shapes[1], 1, 2, 2, 3, floors);
+            Rect(building.Shapes[0], x0, y0, x0 + length, y0 + 1, 3);
+            Rect(building.Shapes[1], x0, y0 + 1, x0 + 1, y0 + 2, floors);
             var all = w.Get<List<MassBuilding>>("allBuildings");
             all.Clear();
             all.Add(building);
             w.Click("tsbSaveAllBuildings", file);
+            return file;
+        }
+
+        /// <summary>
+        /// The parcels of the files in one file, each with a Config of the named energies at weight
+        /// 1, as the user writes a parcel's Config by hand.
+        /// </summary>
+        private static string WithConfig(string file, string[] parcelFiles, params string[] energies)
+        {
+            var doc = new XmlDocument();
+            doc.AppendChild(doc.CreateElement("Parcels"));
+            foreach (string parcelFile in parcelFiles)
+            {
+                var part = new XmlDocument();
+                part.Load(parcelFile);
+                XmlNode parcel = doc.DocumentElement.AppendChild(doc.ImportNode(part.DocumentElement.FirstChild, true));
+                XmlNode config = parcel.AppendChild(doc.CreateElement("Config"));
+                foreach (string name in energies)
+                {
+                    var energy = (XmlElement)config.AppendChild(doc.CreateElement("Energy"));
+                    energy.SetAttribute("Name", name);
+                    energy.SetAttribute("Weight", "1");
+                }
+            }
+            doc.Save(file);
             return file;
         }
 
@@ -168,6 +195,7 @@ namespace ProceduralMass.Tests
                 Assert.Equal(1.2f, w.Get<ThicknessItem>("ti").ThicknessMax, 4);
                 w.Click("tsbAllBuildings");
                 w.Click("tsbShowParcel");
+                Assert.False(VisualManager.ShowAllBuildings || VisualManager.ShowParcel);
             }
         }
 
@@ -187,8 +215,9 @@ namespace ProceduralMass.Tests
                     sa.rand = new Random(1);
                     RandomGenerator.rand = new Random(2);
                     w.Click("tsbAllBuildings");
-                    // Sample parcels, parcels to build on, sample buildings.
-                    w.Click(high ? "tsbCreateCityHigh" : "tsbCreateCity12", parcelFile, parcelFile, sample);
+                    // Sample parcels (with the energies to use), parcels to build on, sample buildings.
+                    string samples = WithConfig(Path.Combine(dir, "samples.xml"), new[] { parcelFile }, "ShapeNumber", "Parcel", "Area", "Thickness", "HeightRatio");
+                    w.Click(high ? "tsbCreateCityHigh" : "tsbCreateCity12", samples, parcelFile, sample);
                     var parcel = w.Get<List<Parcel>>("parcels").Single();
                     string[] seeds = File.ReadAllLines(Path.Combine(dir, "Seed.txt"));
                     Assert.Equal(10, seeds.Length);
@@ -204,8 +233,13 @@ namespace ProceduralMass.Tests
                         AssertAnnealed(sa, built, parcel);
                         if (high)
                             Assert.Equal(1, built.Shapes.Count(s => s.Floors > 10));
-                        AssertSame(built, Load(set + "_2.xml").Single());
+                        // The height ratio keeps its weight, so the steps still bring it to 0 where
+                        // it is not, inside the parcel.
+                        var optimised = Load(set + "_2.xml").Single();
+                        Assert.Equal(2, optimised.Shapes.Count);
+                        Assert.All(optimised.Shapes, s => Assert.True(parcel.IsInside(s)));
                         AssertFunction(set + "_Function.csv", "Heat_B0,Area_B0,Courtyard_B0,Shadow_B0,HeightRatio_B0,Overall_B0");
+                        Assert.InRange(float.Parse(File.ReadAllLines(set + "_Function.csv").Last().Split(',')[4]), -1e-3f, 1e-3f);
                         foreach (var image in new[] { "_1_TopView.png", "_1_3D.png", "_2_TopView.png", "_2_3D.png" })
                             Assert.True(File.Exists(set + image));
                     }
@@ -227,18 +261,19 @@ namespace ProceduralMass.Tests
                     Assert.Equal(high ? 10.8f : 2.16f, w.Get<HeightRatioItem>("hri").Ratio, 4);
                     w.Click("tsbAllBuildings");
                     w.Click("tsbShowParcel");
+                    Assert.False(VisualManager.ShowAllBuildings || VisualManager.ShowParcel);
                 }
             }
         }
 
         /// <summary>
-        /// The stretch [lowest y, highest y] of the line x = 6 that sides of the building lie on, or
+        /// The stretch [lowest y, highest y] of the line x = 2 that sides of the building lie on, or
         /// null.
         /// </summary>
         private static Tuple<float, float> OnSharedEdge(MassBuilding building)
         {
             var ys = building.Shapes.SelectMany(s => s.GetLines())
-                .Where(l => Math.Abs(l.Point1.X - 6) < 1e-3 && Math.Abs(l.Point2.X - 6) < 1e-3)
+                .Where(l => Math.Abs(l.Point1.X - 2) < 1e-3 && Math.Abs(l.Point2.X - 2) < 1e-3)
                 .SelectMany(l => new[] { l.Point1.Y, l.Point2.Y }).ToList();
             return ys.Count == 0 ? null : Tuple.Create(ys.Min(), ys.Max());
         }
@@ -249,34 +284,23 @@ namespace ProceduralMass.Tests
             string dir = WindowGraphTests.Dir("pm_wcityLapse");
             using (var w = new WindowDriver())
             {
-                // Two parcels side by side, [0, 6] and [6, 12] x [0, 4], put in one file with the
+                // Two parcels side by side, [0, 2] and [2, 4] x [0, 2], put in one file with the
                 // energies each is to be built with (the user writes a parcel's Config by hand).
-                string orientation = SaveParcel(w, Path.Combine(dir, "parcel.xml"), 0);
-                SaveParcel(w, Path.Combine(dir, "parcel2.xml"), 6);
-                var doc = new XmlDocument();
-                doc.Load(orientation);
-                var second = new XmlDocument();
-                second.Load(Path.Combine(dir, "parcel2.xml"));
-                doc.DocumentElement.AppendChild(doc.ImportNode(second.DocumentElement.FirstChild, true));
-                foreach (XmlNode parcelNode in doc.DocumentElement.ChildNodes)
-                {
-                    var config = new XmlDocument();
-                    config.LoadXml("<Config><Energy Name=\"ShapeNumber\" Weight=\"1\"/><Energy Name=\"Parcel\" Weight=\"1\"/><Energy Name=\"Neighbor\" Weight=\"1\"/></Config>");
-                    parcelNode.AppendChild(doc.ImportNode(config.DocumentElement, true));
-                }
-                string lots = Path.Combine(dir, "lots.xml");
-                doc.Save(lots);
-                string sample = SaveSample(w, Path.Combine(dir, "city.xml"), 3);
+                string orientation = SaveParcel(w, Path.Combine(dir, "parcel.xml"), 0, 2, 2);
+                string lots = WithConfig(Path.Combine(dir, "lots.xml"), new[] { orientation, SaveParcel(w, Path.Combine(dir, "parcel2.xml"), 2, 2, 2) },
+                    "ShapeNumber", "Parcel", "Neighbor");
+                // An L of a 2 x 1 wing and a 1 x 1 block on the first parcel.
+                string sample = SaveSample(w, Path.Combine(dir, "city.xml"), 3, 0, 0, 2);
                 Params(w, "0");
                 var sa = w.Get<SimulatedAnnealing>("sa");
-                sa.rand = new Random(1);
-                RandomGenerator.rand = new Random(2);
+                sa.rand = new Random(27);
+                RandomGenerator.rand = new Random(28);
                 w.Click("tsbAllBuildings");
                 // Orientation sample, parcels, sample buildings.
                 w.Click("tsbTimeLapes", orientation, lots, sample);
                 var parcels = w.Get<List<Parcel>>("parcels");
                 Assert.Equal(10, File.ReadAllLines(Path.Combine(dir, "Seed.txt")).Length);
-                int met = 0;
+                bool lastMet = false;
                 for (int c = 0; c < 10; c++)
                 {
                     string round = Path.Combine(dir, "city_" + c.ToString("00"));
@@ -304,20 +328,26 @@ namespace ProceduralMass.Tests
                     var shared = OnSharedEdge(both[ip]);
                     if (shared != null)
                     {
-                        met++;
-                        Assert.Equal(shared, OnSharedEdge(both[1 - ip]));
+                        // (within the neighbour item's tolerance, NumericThreshold of the edge's length 2)
+                        var next = OnSharedEdge(both[1 - ip]);
+                        Assert.NotNull(next);
+                        Assert.InRange(next.Item1, shared.Item1 - 2.5e-4f, shared.Item1 + 2.5e-4f);
+                        Assert.InRange(next.Item2, shared.Item2 - 2.5e-4f, shared.Item2 + 2.5e-4f);
                         if (c == 9)
                         {
-                            // The second parcel's edge x = 6 runs from y = 4 down to y = 0.
+                            lastMet = true;
+                            // The second parcel's edge x = 2 runs from y = 2 down to y = 0.
                             var range = parcels[1 - ip].NeighborPos.Values.Single();
-                            Assert.Equal(1 - shared.Item2 / 4, range.Item1, 4);
-                            Assert.Equal(1 - shared.Item1 / 4, range.Item2, 4);
+                            Assert.Equal(1 - shared.Item2 / 2, range.Item1, 4);
+                            Assert.Equal(1 - shared.Item1 / 2, range.Item2, 4);
                         }
                     }
                 }
-                Assert.True(met > 0);
+                // In the last round the first building reached the shared side.
+                Assert.True(lastMet);
                 w.Click("tsbAllBuildings");
                 w.Click("tsbShowParcel");
+                Assert.False(VisualManager.ShowAllBuildings || VisualManager.ShowParcel);
             }
         }
     }
