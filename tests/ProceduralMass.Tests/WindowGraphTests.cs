@@ -102,6 +102,9 @@ namespace ProceduralMass.Tests
             string file = Path.Combine(Dir("pm_wgen"), "generated.xml");
             using (var w = new WindowDriver())
             {
+                // A seed under which the first split leaves a vertex to split again.
+                typeof(GraphGenerator).GetField("rand", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .SetValue(w.Get<GraphGenerator>("gg"), new System.Random(1));
                 w.Click("tsbInitGraph");
                 var root = w.Get<ShapeGraph>("graph");
                 Assert.False(root.Vertices.Single().Value.IsTerminal);
