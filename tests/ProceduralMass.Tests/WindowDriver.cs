@@ -287,6 +287,9 @@ namespace ProceduralMass.Tests
             Form.Close();
             Form.Dispose();
             Application.DoEvents();
+            // The drawing objects the window left are finalized now, not while the next window draws.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
     }
 }
