@@ -37,9 +37,7 @@ namespace ProceduralMass.Tests
 
         private static MassBuilding Load(string file)
         {
-            var doc = new XmlDocument();
-            doc.Load(file);
-            return MassBuilding.Load(doc.DocumentElement.ChildNodes.Cast<XmlNode>().Single(), file);
+            return WindowGenerationTests.LoadSet(file).Single();
         }
 
         /// <summary>
@@ -60,7 +58,7 @@ namespace ProceduralMass.Tests
         /// A building the annealing accepted has the sample's two rectangles, all inside the parcel,
         /// and an energy under the annealing's goal of 0.05.
         /// </summary>
-        private static void AssertAnnealed(SimulatedAnnealing sa, MassBuilding building, Parcel parcel)
+        internal static void AssertAnnealed(SimulatedAnnealing sa, MassBuilding building, Parcel parcel)
         {
             Assert.Equal(2, building.Shapes.Count);
             Assert.All(building.Shapes, s => Assert.True(parcel.IsInside(s)));

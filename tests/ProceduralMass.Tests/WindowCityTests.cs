@@ -98,30 +98,6 @@ namespace ProceduralMass.Tests
                 w.Get<ToolStripTextBox>(box).Text = value;
         }
 
-        private static List<MassBuilding> Load(string file)
-        {
-            var doc = new XmlDocument();
-            doc.Load(file);
-            return doc.DocumentElement.ChildNodes.Cast<XmlNode>().Select(n => MassBuilding.Load(n, file)).ToList();
-        }
-
-        /// <summary>
-        /// A building the annealing accepted: all inside the parcel, with a weighted energy under the
-        /// annealing's goal of 0.05 (so as many rectangles as the sample, for ShapeNumber).
-        /// </summary>
-        private static void AssertAnnealed(SimulatedAnnealing sa, MassBuilding building, Parcel parcel)
-        {
-            Assert.Equal(2, building.Shapes.Count);
-            Assert.All(building.Shapes, s => Assert.True(parcel.IsInside(s)));
-            float e = 0;
-            foreach (var item in sa.Energies)
-            {
-                SimulatedAnnealing.SpecialOperation op;
-                e += item.Calculate(building, parcel, out op, new float[4]) * item.Weight;
-            }
-            Assert.InRange(e, 0, 0.05f);
-        }
-
         private static void AssertSame(MassBuilding expected, MassBuilding actual)
         {
             Func<MassBuilding, string> text = b => string.Join(";", b.Shapes.Cast<MassRectangle>().Select(r => string.Join(",", r.X, r.Y, r.Size1, r.Size2, r.Floors)));
@@ -157,8 +133,8 @@ namespace ProceduralMass.Tests
                 Assert.Equal("start", File.ReadAllText(Path.Combine(dir, "start.txt")));
                 Assert.Equal(new[] { "0:\t1458792478\t44265588" }, File.ReadAllLines(Path.Combine(dir, "Seed.txt")));
                 Assert.Contains(File.ReadAllLines(Path.Combine(dir, "time.txt")), l => l.StartsWith("All:"));
-                var built = Load(Path.Combine(dir, "city_00_1.xml")).Single();
-                AssertAnnealed(w.Get<SimulatedAnnealing>("sa"), built, parcel);
+                var built = WindowGenerationTests.LoadSet(Path.Combine(dir, "city_00_1.xml")).Single();
+                WindowAnnealingTests.AssertAnnealed(w.Get<SimulatedAnnealing>("sa"), built, parcel);
                 AssertSame(built, w.Get<List<MassBuilding>>("allBuildings").Single());
                 Assert.True(File.Exists(Path.Combine(dir, "city_00_1_TopView.png")) && File.Exists(Path.Combine(dir, "city_00_1_3D.png")));
                 // The targets of the sample: 5 of 24 covered, wings 1 thick (range widened by 20 %).
@@ -185,7 +161,7 @@ namespace ProceduralMass.Tests
                 for (int i = 0; i < 10; i++)
                 {
                     string set = Path.Combine(dir, "city_" + i.ToString("00"));
-                    AssertSame(built, Load(set + "_2.xml").Single());
+                    AssertSame(built, WindowGenerationTests.LoadSet(set + "_2.xml").Single());
                     AssertFunction(set + "_Function.csv", "Heat_B0,Area_B0,Courtyard_B0,Overall_B0");
                     Assert.True(File.Exists(set + "_2_TopView.png") && File.Exists(set + "_2_3D.png"));
                 }
@@ -229,13 +205,13 @@ namespace ProceduralMass.Tests
                         int.Parse(parts[3]);
                         string set = Path.Combine(dir, "city_" + i.ToString("00"));
                         Assert.Equal(new[] { "0" }, File.ReadAllLines(set + "_Idx.txt"));
-                        var built = Load(set + "_1.xml").Single();
-                        AssertAnnealed(sa, built, parcel);
+                        var built = WindowGenerationTests.LoadSet(set + "_1.xml").Single();
+                        WindowAnnealingTests.AssertAnnealed(sa, built, parcel);
                         if (high)
                             Assert.Equal(1, built.Shapes.Count(s => s.Floors > 10));
                         // The height ratio keeps its weight, so the steps still bring it to 0 where
                         // it is not, inside the parcel.
-                        var optimised = Load(set + "_2.xml").Single();
+                        var optimised = WindowGenerationTests.LoadSet(set + "_2.xml").Single();
                         Assert.Equal(2, optimised.Shapes.Count);
                         Assert.All(optimised.Shapes, s => Assert.True(parcel.IsInside(s)));
                         AssertFunction(set + "_Function.csv", "Heat_B0,Area_B0,Courtyard_B0,Shadow_B0,HeightRatio_B0,Overall_B0");
@@ -305,10 +281,10 @@ namespace ProceduralMass.Tests
                 {
                     string round = Path.Combine(dir, "city_" + c.ToString("00"));
                     // After the first step one parcel is built, the other still empty.
-                    var first = Load(round + "_00_1.xml");
+                    var first = WindowGenerationTests.LoadSet(round + "_00_1.xml");
                     int ip = first.FindIndex(b => b.Shapes.Count > 0);
                     Assert.Equal(0, first[1 - ip].Shapes.Count);
-                    var both = Load(round + "_01_1.xml");
+                    var both = WindowGenerationTests.LoadSet(round + "_01_1.xml");
                     AssertSame(first[ip], both[ip]);
                     for (int i = 0; i < 2; i++)
                     {
@@ -316,8 +292,8 @@ namespace ProceduralMass.Tests
                         Assert.All(both[i].Shapes, s => Assert.True(parcels[i].IsInside(s)));
                         // Step i, before and after its optimisation.
                         string step = round + "_0" + i;
-                        var before = Load(step + "_1.xml");
-                        var after = Load(step + "_2.xml");
+                        var before = WindowGenerationTests.LoadSet(step + "_1.xml");
+                        var after = WindowGenerationTests.LoadSet(step + "_2.xml");
                         for (int k = 0; k < 2; k++)
                             AssertSame(before[k], after[k]);
                         AssertFunction(step + "_Function.csv", "Heat_B,Area_B,Courtyard_B,Overall_B");

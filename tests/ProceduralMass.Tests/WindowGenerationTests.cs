@@ -32,7 +32,7 @@ namespace ProceduralMass.Tests
             return path;
         }
 
-        private static List<MassBuilding> LoadSet(string file)
+        internal static List<MassBuilding> LoadSet(string file)
         {
             var doc = new XmlDocument();
             doc.Load(file);

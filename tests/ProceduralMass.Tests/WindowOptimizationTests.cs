@@ -107,9 +107,7 @@ namespace ProceduralMass.Tests
         /// </summary>
         private static float[][] Saved(string path)
         {
-            var doc = new XmlDocument();
-            doc.Load(path);
-            return doc.DocumentElement.ChildNodes.Cast<XmlNode>().Select(n => X(MassBuilding.Load(n, path))).ToArray();
+            return WindowGenerationTests.LoadSet(path).Select(X).ToArray();
         }
 
         private static float[] X(MassBuilding building)
