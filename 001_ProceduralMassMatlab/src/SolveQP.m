@@ -9,15 +9,16 @@ n = numel(X0);
 [Aeq, beq] = Assemble(EQ, ER, EI, n);
 % Like quadprog, dependent equalities (a shared side stated from both shapes) are dropped:
 % Octave's qp needs a full row rank, so only an independent subset of the rows is passed on.
+[Aqp, bqp] = deal(Aeq, beq);
 if ~isempty(Aeq)
   [~, R, p] = qr(Aeq', 0);
   keep = sort(p(abs(diag(R)) > 1e-6 * abs(R(1, 1))));
-  Aeq = Aeq(keep, :);
-  beq = beq(keep);
+  Aqp = Aeq(keep, :);
+  bqp = beq(keep);
 end
-[xs, fval, info] = qp(X0(:), OP, OQ(:), Aeq, beq, [], [], [], Ain, bin);
+[xs, fval, info] = qp(X0(:), OP, OQ(:), Aqp, bqp, [], [], [], Ain, bin);
 % qp misses some infeasible problems (with a single inequality its feasibility test always
-% passes), so the constraints are checked at the point it returns.
+% passes) and never sees a dropped row, so all the constraints are checked at the point it returns.
 violation = max([0; Ain * xs - bin; abs(Aeq * xs - beq)]);
 if violation > 1e-6 || info.info == 6
   exitflag = -2;

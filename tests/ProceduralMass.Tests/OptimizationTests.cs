@@ -53,6 +53,25 @@ namespace ProceduralMass.Tests
         }
 
         [Fact]
+        public void ContradictingDependentEqualitiesReturnMinusTwo()
+        {
+            // x0 - 1 = 0 and -x0 = 0: one row is dropped as dependent before the solve, and still broken after it.
+            var qp = new QP(Objective());
+            var one = new LinearConstraint(new[] { "x" }, true);
+            one.Q["x"] = 1;
+            one.R = -1;
+            var zero = new LinearConstraint(new[] { "x" }, true);
+            zero.Q["x"] = -1;
+            qp.AddConstraint(one, 0);
+            qp.AddConstraint(zero, 0);
+            qp.AnayliseConstraints();
+
+            qp.Solve(new double[] { 0, 0 });
+
+            Assert.Equal(-2, qp.Flag);
+        }
+
+        [Fact]
         public void QCQPEndsOnTheCircle()
         {
             var qcqp = new QCQP(Objective());
