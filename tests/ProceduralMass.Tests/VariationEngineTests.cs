@@ -7,6 +7,7 @@ using ProceduralMass.Utility;
 using ProceduralMass.Variation;
 using ProceduralMass.Variation.EnergyItems;
 using ProceduralMass.Variation.EnergyItems.High;
+using ProceduralMass.Variation.VariationItems;
 using Xunit;
 
 namespace ProceduralMass.Tests
@@ -175,6 +176,33 @@ namespace ProceduralMass.Tests
             aei.Ratio = 0.5f;
             aei.SetSample(Sample(), parcel);
             Assert.Equal(0.5f, aei.Ratio);
+        }
+
+        [Fact]
+        public void CourtyardTermsOfARingEqualTheirMeasuredValues()
+        {
+            // A 5 x 5 ring round a 3 x 3 courtyard, 2 floors, 6 high: under 45 degree light each inner
+            // wall is shaded 3 up over its 3 length; the facades are 32 long.
+            Func<float, float, float, float, MassRectangle> wing = (x0, y0, x1, y1) =>
+            {
+                var r = Rect(x0, y0, x1, y1, 2);
+                r.Height = 6;
+                return r;
+            };
+            var ring = Building(wing(0, 0, 5, 1), wing(0, 4, 5, 5), wing(0, 1, 1, 4), wing(4, 1, 5, 4));
+            // The command line's term is the shaded share of the facade area, the window's Energy
+            // term the shaded length times depth squared over length times height squared.
+            var court = new CourtyardItem { Building = ring, HeightAngle = (float)(Math.PI / 4) };
+            court.GenerateExpression();
+            var courtNew = new CourtyardNewItem { Building = ring, HeightAngle = (float)(Math.PI / 4) };
+            courtNew.GenerateExpression();
+
+            foreach (bool real in new[] { false, true })
+            {
+                court.ForceRealValue = courtNew.ForceRealValue = real;
+                Assert.Equal(4 * 3 * 3 / 192.0, court.CalCurrentValue()[0], 5);
+                Assert.Equal(4 * 3 * 3 * 3 / (32 * 36.0), courtNew.CalCurrentValue()[0], 5);
+            }
         }
     }
 }
