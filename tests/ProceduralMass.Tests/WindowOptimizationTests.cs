@@ -185,6 +185,25 @@ namespace ProceduralMass.Tests
         }
 
         [Fact]
+        public void CourtyardOptimisationEndsOnceNoCourtyardIsLeft()
+        {
+            string dir = WindowGraphTests.Dir("pm_wopt_courtyard_gone");
+            using (var w = Setup(dir, 1, "u"))
+            {
+                // Two 1 x 3 arms that share only 0.1 of the 2 wide base: widening their 1.8 x 3
+                // courtyard pulls them off it.
+                var r = w.Get<List<MassBuilding>>("allBuildings")[0].Shapes.Cast<MassRectangle>().ToList();
+                Place(r[0], 1, 0, 2, 1, 1);
+                Place(r[1], -0.4f, 2, 1, 3, 1);
+                Place(r[2], 2.4f, 2, 1, 3, 1);
+                w.Click("tsbOptimizeCourtyard", Path.Combine(dir, "court.xml"));
+                Assert.Empty(w.Get<List<Tuple<List<PointF>, bool>>>("courtyards"));
+                Assert.True(File.Exists(Path.Combine(dir, "court_00_2.png")));
+                Assert.False(File.Exists(Path.Combine(dir, "court_99_1.png")));
+            }
+        }
+
+        [Fact]
         public void ShadowOptimisationMovesTheShadedBuildingOutOfItsNeighboursShadow()
         {
             string dir = WindowGraphTests.Dir("pm_wopt_shadow");

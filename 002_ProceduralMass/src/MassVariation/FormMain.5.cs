@@ -261,8 +261,8 @@ namespace ProceduralMass.MassVariation
                 for (int i = 0; i < 100; i++)
                 {
                     // Starting at MaxValue makes the first courtyard found the initial minimum; if
-                    // no building has a courtyard, minBuilding and minCourtyard stay null and
-                    // still reach OptimizeCourtyardStep.
+                    // no building has a courtyard, minBuilding and minCourtyard stay null and the
+                    // rounds end: nothing is left to step.
                     double minValue = double.MaxValue;
                     MassBuilding minBuilding = null;
                     List<PointF> minCourtyard = null;
@@ -290,6 +290,8 @@ namespace ProceduralMass.MassVariation
                             }
                         }
                     }
+                    if (minCourtyard == null)
+                        break;
                     // currentCourtyard is set before the "_1" snapshot, so that image shows the
                     // courtyard about to be stepped; it is cleared before the "_2" snapshot.
                     currentCourtyard = minCourtyard;
