@@ -227,8 +227,9 @@ namespace ProceduralMass.Tests
         private void AnswerDialogs(object sender, EventArgs e)
         {
             var open = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
-            if (open == null || !answered.Add(open))
+            if (open == null || answered.Contains(open) || Loading(open))
                 return;
+            answered.Add(open);
             // Mono keeps a file dialog's form and shows it again: once hidden, it is answered anew.
             EventHandler hidden = null;
             hidden = (s, a) => { if (!open.Visible) { answered.Remove(open); open.VisibleChanged -= hidden; } };
@@ -268,6 +269,37 @@ namespace ProceduralMass.Tests
             }
             if (answer != null)
                 open.BeginInvoke(answer);
+        }
+
+        private object stoppedThumbnails;
+
+        /// <summary>
+        /// Mono's file dialog lists its folder on one thread, then makes thumbnails of the images in
+        /// it on another that holds a lock while it hands each to the window: Open or Cancel pressed
+        /// meanwhile waits for that lock, and both wait for ever. A file dialog is answered once its
+        /// folder is listed and, its thumbnails stopped, the lock was free for two ticks in a row.
+        /// </summary>
+        private bool Loading(Form open)
+        {
+            const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            var view = FindAll<ListView>(open).FirstOrDefault(v => v.GetType().Name == "MWFFileView");
+            if (view == null)
+                return false;
+            object vfs = view.GetType().GetField("vfs", any).GetValue(view);
+            var lister = (System.Threading.Thread)vfs.GetType().GetField("worker", any).GetValue(vfs);
+            object thumbnails = view.GetType().GetField("thumbCreator", any).GetValue(view);
+            bool free = (lister == null || !lister.IsAlive) && thumbnails != null;
+            if (free)
+            {
+                thumbnails.GetType().GetField("stopped", any).SetValue(thumbnails, true);
+                object thumbnailLock = thumbnails.GetType().GetField("lockobject", any).GetValue(thumbnails);
+                free = System.Threading.Monitor.TryEnter(thumbnailLock);
+                if (free)
+                    System.Threading.Monitor.Exit(thumbnailLock);
+            }
+            bool wait = !free || stoppedThumbnails != thumbnails;
+            stoppedThumbnails = free && wait ? thumbnails : null;
+            return wait;
         }
 
         private static IEnumerable<T> FindAll<T>(Control parent) where T : Control

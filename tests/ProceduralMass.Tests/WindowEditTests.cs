@@ -31,7 +31,7 @@ namespace ProceduralMass.Tests
         [Fact]
         public void EveryShapeTypeIsAddedSavedAndOpenedAgain()
         {
-            string file = Path.Combine(Path.GetTempPath(), "pm_window_doc.xml");
+            string file = Path.Combine(WindowGraphTests.Dir("pm_window_doc"), "pm_window_doc.xml");
             var types = Enumerable.Range(0, 7).Select(i => (MassShapeType)i).ToList();
             using (var w = new WindowDriver())
             {

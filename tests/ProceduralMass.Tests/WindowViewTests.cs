@@ -42,9 +42,12 @@ namespace ProceduralMass.Tests
             + "<Vertex X=\"1.5\" Y=\"1.5\" IsStreet=\"false\" /><Vertex X=\"-1.5\" Y=\"1.5\" IsStreet=\"false\" />"
             + "</Parcel></Parcels>";
 
-        private static string Write(string name, string text)
+        // Each test keeps its files in a fresh folder of its own.
+        private readonly string dir = WindowGraphTests.Dir("pm_view");
+
+        private string Write(string name, string text)
         {
-            string file = Path.Combine(Path.GetTempPath(), name);
+            string file = Path.Combine(dir, name);
             File.WriteAllText(file, text);
             return file;
         }
@@ -153,7 +156,7 @@ namespace ProceduralMass.Tests
         [Fact]
         public void ReferenceImageIsImportedResizedMovedShownAndUndone()
         {
-            string image = Path.Combine(Path.GetTempPath(), "pm_view_ref.png");
+            string image = Path.Combine(dir, "pm_view_ref.png");
             using (var bmp = new Bitmap(200, 100))
             {
                 using (var g = Graphics.FromImage(bmp))
@@ -165,10 +168,6 @@ namespace ProceduralMass.Tests
                 w.Click("tsbNew");
                 w.Click("tsmiAddRectangle");
                 w.Click("tsbEdit");
-                // Mono's file dialog makes thumbnails of the pictures in the folder it opens in,
-                // and locks up when answered meanwhile: it opens in an empty folder.
-                string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pm_view_empty")).FullName;
-                w.Get<OpenFileDialog>("ofdImage").InitialDirectory = folder;
                 w.Click("tsbImportRef", image);
                 var building = w.Get<MassBuilding>("building");
                 Assert.Equal(0.01f, building.BitmapZoom);
@@ -295,11 +294,9 @@ namespace ProceduralMass.Tests
         [Fact]
         public void ScreenshotWritesTopViewAnd3DImages()
         {
-            string file = Path.Combine(Path.GetTempPath(), "pm_view_shot.xml");
-            string topFile = Path.Combine(Path.GetTempPath(), "pm_view_shot_TopView.png");
-            string file3D = Path.Combine(Path.GetTempPath(), "pm_view_shot_3D.png");
-            File.Delete(topFile);
-            File.Delete(file3D);
+            string file = Path.Combine(dir, "pm_view_shot.xml");
+            string topFile = Path.Combine(dir, "pm_view_shot_TopView.png");
+            string file3D = Path.Combine(dir, "pm_view_shot_3D.png");
             using (var w = new WindowDriver())
             {
                 w.Click("tsbOpen", Write("pm_view_two.xml", TwoSquares));
