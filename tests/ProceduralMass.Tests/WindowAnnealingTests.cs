@@ -55,6 +55,22 @@ namespace ProceduralMass.Tests
         }
 
         /// <summary>
+        /// Seed.txt of a batch: one line a run, "run:" then its two seeds, tab-separated.
+        /// </summary>
+        internal static void AssertSeeds(string dir, int count)
+        {
+            string[] seeds = File.ReadAllLines(Path.Combine(dir, "Seed.txt"));
+            Assert.Equal(count, seeds.Length);
+            for (int i = 0; i < count; i++)
+            {
+                string[] parts = seeds[i].Split(':', '\t');
+                Assert.Equal(i.ToString(), parts[0]);
+                int.Parse(parts[2]);
+                int.Parse(parts[3]);
+            }
+        }
+
+        /// <summary>
         /// A building the annealing accepted has the sample's two rectangles, all inside the parcel,
         /// and an energy under the annealing's goal of 0.05.
         /// </summary>
@@ -104,14 +120,9 @@ namespace ProceduralMass.Tests
                 w.Click("tsbSimulatedAnnealing", parcelFile, Path.Combine(dir, "run.xml"));
                 var parcel = w.Get<List<Parcel>>("parcels").Single();
                 var sa = w.Get<SimulatedAnnealing>("sa");
-                string[] seeds = File.ReadAllLines(Path.Combine(dir, "Seed.txt"));
-                Assert.Equal(100, seeds.Length);
+                AssertSeeds(dir, 100);
                 for (int i = 0; i < 100; i++)
                 {
-                    string[] parts = seeds[i].Split(':', '\t');
-                    Assert.Equal(i.ToString(), parts[0]);
-                    int.Parse(parts[2]);
-                    int.Parse(parts[3]);
                     string run = Path.Combine(dir, "run_" + i.ToString("00"));
                     AssertAnnealed(sa, Load(run + ".xml"), parcel);
                     Assert.True(File.Exists(run + "_TopView.png") && File.Exists(run + "_3D.png"));

@@ -195,14 +195,9 @@ namespace ProceduralMass.Tests
                     string samples = WithConfig(Path.Combine(dir, "samples.xml"), new[] { parcelFile }, "ShapeNumber", "Parcel", "Area", "Thickness", "HeightRatio");
                     w.Click(high ? "tsbCreateCityHigh" : "tsbCreateCity12", samples, parcelFile, sample);
                     var parcel = w.Get<List<Parcel>>("parcels").Single();
-                    string[] seeds = File.ReadAllLines(Path.Combine(dir, "Seed.txt"));
-                    Assert.Equal(10, seeds.Length);
+                    WindowAnnealingTests.AssertSeeds(dir, 10);
                     for (int i = 0; i < 10; i++)
                     {
-                        string[] parts = seeds[i].Split(':', '\t');
-                        Assert.Equal(i.ToString(), parts[0]);
-                        int.Parse(parts[2]);
-                        int.Parse(parts[3]);
                         string set = Path.Combine(dir, "city_" + i.ToString("00"));
                         Assert.Equal(new[] { "0" }, File.ReadAllLines(set + "_Idx.txt"));
                         var built = WindowGenerationTests.LoadSet(set + "_1.xml").Single();
