@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using ProceduralMass.Mass;
@@ -176,6 +177,32 @@ namespace ProceduralMass.Tests
             aei.Ratio = 0.5f;
             aei.SetSample(Sample(), parcel);
             Assert.Equal(0.5f, aei.Ratio);
+        }
+
+        [Fact]
+        public void AStepWhoseQPIsInfeasibleKeepsTheBuildingInsideItsParcel()
+        {
+            // A 2 x 2 block in the corner of a 4 x 4 lot that must be at least 5 deep: no point meets
+            // every rule, so the step's QP answers -2. The area term grows both sides about the
+            // centre, which would carry the block over the lot's edges.
+            var parcel = RectParcel(4, 4);
+            var b = Building(Rect(0, 0, 2, 2));
+            var ai = new AreaItem { Building = b, ParcelArea = 16, TargetRatio = 0.9f, BaseOnly = true, Weight = 1 };
+            ai.GenerateExpression();
+            ai.GenerateGradient();
+            ai.GenerateHessian();
+            var ti = new ThicknessItem { Building = b, IsHardConstraint = true, ThicknessMin = 5, ThicknessMax = 6 };
+            ti.GenerateExpression();
+            var cgo = new ConstrainedGradientOptimization { Buildings = new List<MassBuilding> { b }, Parcels = new List<Parcel> { parcel }, StepCount = 1 };
+            cgo.Items.Add(ai);
+            cgo.Items.Add(ti);
+            var qp = cgo.GenerateQP(b, parcel);
+            qp.Solve(new double[] { 1, 1, 2, 2 });
+            Assert.Equal(-2, qp.Flag);
+
+            cgo.Optimize();
+
+            Assert.All(b.Shapes, s => Assert.True(parcel.IsInside(s)));
         }
 
         [Fact]

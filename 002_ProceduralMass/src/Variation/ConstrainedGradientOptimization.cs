@@ -93,6 +93,7 @@ namespace ProceduralMass.Variation {
                                 for (int k = 0; k < baseqp.Constraints.Count; k++) {
                                     bbqp.AddConstraint(baseqp.Constraints[k], baseqp.VariableIndices[k]);
                                 }
+                                bbqp.AnayliseConstraints();
                                 results = bbqp.Solve(x);
                                 if (bbqp.Flag != 1 && (bbqp.Flag != 0 || !bbqp.TestSatisfy(results))) {
                                     results = x;
@@ -104,8 +105,8 @@ namespace ProceduralMass.Variation {
                         for (int k = 0; k < b.Shapes.Count; k++) {
                             var ms = b.Shapes[k] as MassRectangle;
                             // Writes the results without the shape's own checks, because
-                            // feasibility has already been enforced by the QP or by falling back
-                            // to x.
+                            // feasibility has already been enforced by the QP, by its QCQP retry
+                            // or by falling back to x.
                             ms.ApplyWithoutCheck((float)results[k << 2], (float)results[(k << 2) | 1],
                                 (float)results[(k << 2) | 2], (float)results[(k << 2) | 3]);
                         }
