@@ -16,7 +16,10 @@ if ~isempty(Aeq)
   Aqp = Aeq(keep, :);
   bqp = beq(keep);
 end
-[xs, fval, info] = qp(X0(:), OP, OQ(:), Aqp, bqp, [], [], [], Ain, bin);
+% A coefficient under 1e-6 of its row's largest is float noise where 0 is meant (the cosine of a
+% right angle comes as 4e-8); when qp asks glpk for a feasible start, such rows make glpk loop for ever
+% on "numerical instability". qp gets them as 0; the check below takes the rows as given.
+[xs, fval, info] = qp(X0(:), OP, OQ(:), Denoise(Aqp), bqp, [], [], [], Denoise(Ain), bin);
 % qp misses some infeasible problems (with a single inequality its feasibility test always
 % passes) and never sees a dropped row, so all the constraints are checked at the point it returns.
 violation = max([0; Ain * xs - bin; abs(Aeq * xs - beq)]);
@@ -40,4 +43,9 @@ for k = 1:numel(Q)
   A(k, :) = accumarray(double(I{k}(:)), Q{k}(:), [n 1])';
   b(k) = -R{k};
 end
+end
+
+function A = Denoise(A)
+% A with each coefficient under 1e-6 of its row's largest set to 0.
+A(abs(A) < 1e-6 * max(abs(A), [], 2)) = 0;
 end

@@ -1,4 +1,8 @@
 using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using ProceduralMass.Optimization;
 using Xunit;
 
@@ -69,6 +73,46 @@ namespace ProceduralMass.Tests
             qp.Solve(new double[] { 0, 0 });
 
             Assert.Equal(-2, qp.Flag);
+        }
+
+        [Fact]
+        public void StepQPWithFloatNoiseInItsRowsReturnsAFeasiblePoint()
+        {
+            // A step QP saved from Time Lapse: two rectangles whose start breaks the 1.2 thickness rows, and rows
+            // holding a right angle's float noise (4.4e-8 for 0), on which Octave's glpk looped for ever.
+            // Lines: the start, the objective's linear term (P is 2I), then one constraint each as
+            // "I or E, R | variable indices | coefficients".
+            Func<string, double[]> numbers = s => s.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+            string[] lines = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "StepQPWithFloatNoise.txt"));
+            double[] x0 = numbers(lines[0]);
+            var objective = new QuadraticObjective(x0.Length);
+            double[] q = numbers(lines[1]);
+            for (int i = 0; i < x0.Length; i++)
+            {
+                objective.P[i, i] = 2;
+                objective.Q[i] = q[i];
+            }
+            var qp = new QP(objective);
+            foreach (string line in lines.Skip(2))
+            {
+                string[] parts = line.Split('|');
+                double[] coefficients = numbers(parts[2]);
+                var c = new LinearConstraint(coefficients.Length, parts[0][0] == 'E');
+                for (int j = 0; j < coefficients.Length; j++)
+                {
+                    c.Q[j] = coefficients[j];
+                }
+                c.R = numbers(parts[0].Substring(1))[0];
+                qp.AddConstraint(c, numbers(parts[1]).Select(v => (int)v).ToArray());
+            }
+            qp.AnayliseConstraints();
+
+            var solve = Task.Run(() => qp.Solve(x0));
+
+            Assert.True(solve.Wait(TimeSpan.FromSeconds(60)), "SolveQP did not return");
+            Assert.Equal(1, qp.Flag);
+            Assert.True(qp.TestSatisfy(solve.Result));
         }
 
         [Fact]
