@@ -77,7 +77,8 @@ J = Q;
 for k = 1:numel(P)
   J(k, :) = J(k, :) + (P{k} * x)';
 end
-% sqp hands these rows to qp, whose feasibility search in glpk loops for ever on float noise (see
-% SolveQP): a coefficient under 1e-6 of its row's largest is set to 0. The check takes Value.
+% sqp starts each step's qp from its iterate, so qp runs its own LP for a feasible start (see SolveQP),
+% and glpk looped for ever on it where the rows hold float noise (a right angle's cosine of 4e-8 for 0):
+% a coefficient under 1e-6 of its row's largest is set to 0. The check takes Value.
 J(abs(J) < 1e-6 * max(abs(J), [], 2)) = 0;
 end

@@ -16,10 +16,21 @@ if ~isempty(Aeq)
   Aqp = Aeq(keep, :);
   bqp = beq(keep);
 end
-% A coefficient under 1e-6 of its row's largest is float noise where 0 is meant (the cosine of a
-% right angle comes as 4e-8); when qp asks glpk for a feasible start, such rows make glpk loop for ever
-% on "numerical instability". qp gets them as 0; the check below takes the rows as given.
-[xs, fval, info] = qp(X0(:), OP, OQ(:), Denoise(Aqp), bqp, [], [], [], Denoise(Ain), bin);
+% Where X0 breaks a row, qp looks for a start itself by an LP over a null-space basis of the equalities:
+% that LP is scaled so badly (entries down to 1e-17) that glpk loops on it for ever ("numerical instability")
+% or hands back a start that breaks rows. The start is found here by glpk on the rows themselves instead;
+% where it finds none, no point meets them.
+x0 = X0(:);
+feasible = true;
+if max([0; Ain * x0 - bin; abs(Aeq * x0 - beq)]) > 1e-8
+  [x0, ~, ~, lp] = glpk(zeros(n, 1), [Ain; Aeq], [bin; beq], -Inf(n, 1), [], [repmat('U', rows(Ain), 1); repmat('S', rows(Aeq), 1)]);
+  feasible = lp.status == 5;
+end
+if feasible
+  [xs, fval, info] = qp(x0, OP, OQ(:), Aqp, bqp, [], [], [], Ain, bin);
+else
+  [xs, fval, info] = deal(X0(:), 0.5 * X0(:)' * OP * X0(:) + OQ(:)' * X0(:), struct('info', 6));
+end
 % qp misses some infeasible problems (with a single inequality its feasibility test always
 % passes) and never sees a dropped row, so all the constraints are checked at the point it returns.
 violation = max([0; Ain * xs - bin; abs(Aeq * xs - beq)]);
@@ -43,9 +54,4 @@ for k = 1:numel(Q)
   A(k, :) = accumarray(double(I{k}(:)), Q{k}(:), [n 1])';
   b(k) = -R{k};
 end
-end
-
-function A = Denoise(A)
-% A with each coefficient under 1e-6 of its row's largest set to 0.
-A(abs(A) < 1e-6 * max(abs(A), [], 2)) = 0;
 end

@@ -79,7 +79,8 @@ namespace ProceduralMass.Tests
         public void StepQPWithFloatNoiseInItsRowsReturnsAFeasiblePoint()
         {
             // A step QP saved from Time Lapse: two rectangles whose start breaks the 1.2 thickness rows, and rows
-            // holding a right angle's float noise (4.4e-8 for 0), on which Octave's glpk looped for ever.
+            // holding a right angle's float noise (4.4e-8 for 0). Octave's qp looked for a feasible start by
+            // an LP of its own, and glpk looped on it for ever.
             // Lines: the start, the objective's linear term (P is 2I), then one constraint each as
             // "I or E, R | variable indices | coefficients".
             Func<string, double[]> numbers = s => s.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
