@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -31,6 +32,9 @@ namespace ProceduralMass.Tests
 
         public WindowDriver()
         {
+            // A file dialog whose remembered folder is gone (a temp folder wiped) opens on the desktop;
+            // where the desktop's folder is missing too, Mono's dialog refuses every name: it is made here.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
             Form = new FormMain();
             Form.Show();
             Application.DoEvents();
