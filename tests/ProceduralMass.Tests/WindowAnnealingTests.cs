@@ -208,10 +208,10 @@ namespace ProceduralMass.Tests
                         moved++;
                     // Height, area and courtyard columns, then their total shifted by 1 and divided
                     // by 3, before and after.
-                    Assert.Equal(AreaColumn(generated), c[1], 3);
-                    Assert.Equal(AreaColumn(optimised), c[5], 3);
-                    Assert.Equal((c[0] + c[1] + c[2]) / 3, c[3], 4);
-                    Assert.Equal((c[4] + c[5] + c[6]) / 3, c[7], 4);
+                    Assert.Equal(AreaColumn(generated), c[1], 1e-3);
+                    Assert.Equal(AreaColumn(optimised), c[5], 1e-3);
+                    Assert.Equal((c[0] + c[1] + c[2]) / 3, c[3], 1e-4);
+                    Assert.Equal((c[4] + c[5] + c[6]) / 3, c[7], 1e-4);
                     Assert.True(File.Exists(run + "_1_TopView.png") && File.Exists(run + "_2_3D.png"));
                 }
                 // The optimisation moves the buildings (one may already stand where its step ends).
@@ -231,11 +231,11 @@ namespace ProceduralMass.Tests
                     string run = Path.Combine(dir, "sample_" + i.ToString("00"));
                     MassBuilding generated = Load(run + "_1.xml"), optimised = Load(run + "_2.xml");
                     // The annealing energy of the building before and after optimising.
-                    Assert.Equal(Energy(sat, generated, parcel), c[4], 3);
-                    Assert.Equal(Energy(sat, optimised, parcel), c[9], 3);
-                    Assert.Equal(AreaColumn(generated), c[1], 3);
-                    Assert.Equal(AreaColumn(optimised), c[6], 3);
-                    Assert.Equal((c[5] + c[6] + c[7]) / 3, c[8], 4);
+                    Assert.Equal(Energy(sat, generated, parcel), c[4], 1e-3);
+                    Assert.Equal(Energy(sat, optimised, parcel), c[9], 1e-3);
+                    Assert.Equal(AreaColumn(generated), c[1], 1e-3);
+                    Assert.Equal(AreaColumn(optimised), c[6], 1e-3);
+                    Assert.Equal((c[5] + c[6] + c[7]) / 3, c[8], 1e-4);
                     // The annealing ran for its time bound.
                     Assert.InRange(c[10], 0.2f, 5f);
                 }
