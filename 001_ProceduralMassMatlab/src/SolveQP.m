@@ -7,6 +7,8 @@ function [x, fval, exitflag] = SolveQP(X0, OP, OQ, IQ, IR, II, EQ, ER, EI)
 n = numel(X0);
 [Ain, bin] = Assemble(IQ, IR, II, n);
 [Aeq, beq] = Assemble(EQ, ER, EI, n);
+% The largest amount by which x breaks a row, inequality or equality, dropped or kept.
+Violation = @(x) max([0; Ain * x - bin; abs(Aeq * x - beq)]);
 % Like quadprog, dependent equalities (a shared side stated from both shapes) are dropped:
 % Octave's qp needs a full row rank, so only an independent subset of the rows is passed on.
 [Aqp, bqp] = deal(Aeq, beq);
@@ -22,7 +24,7 @@ end
 % where it finds none, no point meets them.
 x0 = X0(:);
 feasible = true;
-if max([0; Ain * x0 - bin; abs(Aeq * x0 - beq)]) > 1e-8
+if Violation(x0) > 1e-8
   [x0, ~, ~, lp] = glpk(zeros(n, 1), [Ain; Aeq], [bin; beq], -Inf(n, 1), [], [repmat('U', rows(Ain), 1); repmat('S', rows(Aeq), 1)]);
   feasible = lp.status == 5;
 end
@@ -33,7 +35,7 @@ else
 end
 % qp misses some infeasible problems (with a single inequality its feasibility test always
 % passes) and never sees a dropped row, so all the constraints are checked at the point it returns.
-violation = max([0; Ain * xs - bin; abs(Aeq * xs - beq)]);
+violation = Violation(xs);
 if violation > 1e-6 || info.info == 6
   exitflag = -2;
 elseif info.info == 0 || info.info == 1
