@@ -140,6 +140,22 @@ namespace ProceduralMass.Tests
         }
 
         [Fact]
+        public void NeighborEnergyShrinksTheShapeThatCoversATinyPieceOutsideTheNeighbourRange()
+        {
+            // The second block's right side lies on the edge x = 3 and starts 0.00044 below the neighbour's range.
+            var parcel = RectParcel(3, 3);
+            parcel.NeighborPos[1] = Tuple.Create(0.26775f, 0.61775f);
+            var building = Building(new MassRectangle { X = 1.64617f, Y = 1.75143f, Size1 = 1.47641f, Size2 = 1.42647f },
+                new MassRectangle { X = 2.35553f, Y = 1.32791f, Size1 = 1.28894f, Size2 = 1.0502f });
+            SimulatedAnnealing.SpecialOperation op;
+            new NeighborEnergyItem { Weight = 1, SA = new SimulatedAnnealing() }.Calculate(building, parcel, out op, new float[4]);
+            Assert.Equal(3, op.OP);
+            Assert.Equal(1, op.Index);
+            Assert.Equal(1.28894f, op.Size.Width, 4);
+            Assert.Equal(1.04932f, op.Size.Height, 4);
+        }
+
+        [Fact]
         public void CourtyardFinderFindsTheHoleOfARingAndTheOpenSideOfAU()
         {
             var ring = Building(Rect(0, 0, 6, 1), Rect(0, 5, 6, 6), Rect(0, 1, 1, 5), Rect(5, 1, 6, 5));

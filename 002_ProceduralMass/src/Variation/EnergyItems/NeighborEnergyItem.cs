@@ -366,7 +366,7 @@ namespace ProceduralMass.Variation.EnergyItems
 
         public MassPoint GetPoint(MassLine line, float pos)
         {
-            return line.Point1 * (1 - pos) + line.Point2 * pos;
+            return line.Point1 + (line.Point2 - line.Point1) * pos;
         }
 
         /// <summary>
