@@ -156,6 +156,22 @@ namespace ProceduralMass.Tests
         }
 
         [Fact]
+        public void RandomValueVariesBlocksWhoseCornersLieOnTheOutlineInsideEachOther()
+        {
+            // Level tops (4.105), overlapping in x from 2.3425 to 2.5445: each top corner there lies on
+            // the outline's top edge, inside the other block.
+            var building = Building(new MassRectangle { X = 3.625f, Y = 3.05f, Size1 = 2.565f, Size2 = 2.11f, Floors = 3, Height = 3 },
+                new MassRectangle { X = 1.533f, Y = 2.605f, Size1 = 2.023f, Size2 = 3, Floors = 3, Height = 3 });
+            var rusv = new RandomUnionShapeValue { Building = building };
+            rusv.RandomValue();
+            Assert.Equal(1, rusv.QP.Flag);
+            var a = (MassRectangle)building.Shapes[0];
+            var b = (MassRectangle)building.Shapes[1];
+            Assert.NotEqual(3.625f, a.X);
+            Assert.Equal(a.Y + a.Size2 / 2, b.Y + b.Size2 / 2, 3);
+        }
+
+        [Fact]
         public void CourtyardFinderFindsTheHoleOfARingAndTheOpenSideOfAU()
         {
             var ring = Building(Rect(0, 0, 6, 1), Rect(0, 5, 6, 6), Rect(0, 1, 1, 5), Rect(5, 1, 6, 5));

@@ -382,7 +382,7 @@ namespace ProceduralMass.Variation
                         bool unique = true;
                         foreach (var pl in boundaryLines)
                         {
-                            if (MassPoint.IsSame(p, pl.Point1))
+                            if (pl.IsInside(p))
                             {
                                 unique = false;
                                 break;
