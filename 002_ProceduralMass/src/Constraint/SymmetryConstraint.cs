@@ -232,10 +232,10 @@ namespace ProceduralMass.Constraint
             {
                 AddValueString(ret, "Xv", Shape0, -Line0Index - 1);
                 AddValueString(ret, "Yv", Shape0, -Line0Index - 1);
-                // The second endpoint of line Line0Index is vertex Line0Index+1. For Line0Index 3
-                // this asks for vertex 4 rather than wrapping to 0.
-                AddValueString(ret, "Xv", Shape0, -Line0Index - 2);
-                AddValueString(ret, "Yv", Shape0, -Line0Index - 2);
+                // The second endpoint of line Line0Index is vertex Line0Index+1, wrapping to
+                // vertex 0 after the last line.
+                AddValueString(ret, "Xv", Shape0, -((Line0Index + 1) % Shape0.GetLines().Count) - 1);
+                AddValueString(ret, "Yv", Shape0, -((Line0Index + 1) % Shape0.GetLines().Count) - 1);
             }
             return ret;
         }
@@ -251,10 +251,10 @@ namespace ProceduralMass.Constraint
             var vars = GetVars();
             if (MoveLine0ToCenter)
             {
-                // The midline endpoints are the averages of vertex pairs. For side 0 the pairs are
-                // vertices 1&4 and 2&3. For the other sides they are 2&1 and 3&4. Coefficient ±1
+                // The midline endpoints are the averages of vertex pairs. For sides 0 and 2 the pairs are
+                // vertices 1&4 and 2&3. For sides 1 and 3 they are 2&1 and 3&4. Coefficient ±1
                 // on each vertex gives 2× the average, which matches the −2 used below.
-                if (Line0Index == 0)
+                if (Line0Index % 2 == 0)
                 {
                     var qc = new QuadraticConstraint(vars.ToArray(), true);
                     AddMatrixValue(qc.P, "X", Shape1, Element12Type, Element1Index, "X", Shape1, Element12Type, Element1Index, 1);
@@ -339,10 +339,11 @@ namespace ProceduralMass.Constraint
                 AddMatrixValue(qc2.P, "Y", Shape1, Element12Type, Element1Index, "Y", Shape1, Element12Type, Element1Index, 1);
                 AddMatrixValue(qc2.P, "X", Shape2, Element12Type, Element2Index, "X", Shape2, Element12Type, Element2Index, -1);
                 AddMatrixValue(qc2.P, "Y", Shape2, Element12Type, Element2Index, "Y", Shape2, Element12Type, Element2Index, -1);
-                AddMatrixValue(qc2.P, "Xv", Shape0, -Line0Index - 2, "X", Shape1, Element12Type, Element1Index, -2);
-                AddMatrixValue(qc2.P, "Yv", Shape0, -Line0Index - 2, "Y", Shape1, Element12Type, Element1Index, -2);
-                AddMatrixValue(qc2.P, "Xv", Shape0, -Line0Index - 2, "X", Shape2, Element12Type, Element2Index, 2);
-                AddMatrixValue(qc2.P, "Yv", Shape0, -Line0Index - 2, "Y", Shape2, Element12Type, Element2Index, 2);
+                int line0End = -((Line0Index + 1) % Shape0.GetLines().Count) - 1;
+                AddMatrixValue(qc2.P, "Xv", Shape0, line0End, "X", Shape1, Element12Type, Element1Index, -2);
+                AddMatrixValue(qc2.P, "Yv", Shape0, line0End, "Y", Shape1, Element12Type, Element1Index, -2);
+                AddMatrixValue(qc2.P, "Xv", Shape0, line0End, "X", Shape2, Element12Type, Element2Index, 2);
+                AddMatrixValue(qc2.P, "Yv", Shape0, line0End, "Y", Shape2, Element12Type, Element2Index, 2);
                 ret.Add(qc2);
             }
 
