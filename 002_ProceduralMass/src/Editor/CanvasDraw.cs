@@ -874,7 +874,8 @@ namespace ProceduralMass.Editor
         {
             if (currentMode != CanvasMode.RefEdit)
                 return;
-            pt = SnapLocation(pt);
+            if (Shape != null || CurrentSnapMode == CanvasSnapMode.Grid)
+                pt = SnapLocation(pt);
             MouseLocation = pt;
             if (isRefEditDown)
             {
