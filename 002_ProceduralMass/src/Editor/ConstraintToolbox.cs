@@ -107,6 +107,8 @@ namespace ProceduralMass.Editor
                 // Accepting a candidate moves it from Candidates into the collection. The refresh
                 // then drops it from the shown candidate list.
                 Collection.VariableConstraints.Add(lbConstraint.SelectedItem as VariableConstraint);
+                int candidateIndex = Candidates.IndexOf(lbConstraint.SelectedItem as VariableConstraint);
+                if (candidateIndex >= 0 && candidateIndex < CandidateNumber) CandidateNumber--;
                 Candidates.Remove(lbConstraint.SelectedItem as VariableConstraint);
                 RefreshList();
             }
