@@ -94,7 +94,7 @@ namespace ProceduralMass.Mass.AbstractShape
 			// Construction
 			{
 				// The shape type is enforced by correcting _vectorB after Points and Lines have
-				// been built. The corrected vector only reaches Points on the next change.
+				// been built. The points and lines that depend on B are then rebuilt from it.
 				if (Shape != null)
 				{
 					switch (Shape.ShapeType)
@@ -118,6 +118,11 @@ namespace ProceduralMass.Mass.AbstractShape
 						default:
 							break;
 					}
+					Points[2] = BasePoint + VectorB;
+					Points[3] = BasePoint + VectorA + VectorB;
+					Lines[1] = new MassAbstractLine(BasePoint, VectorB, false);
+					Lines[2] = new MassAbstractLine(BasePoint + VectorB, VectorA, false);
+					Lines[3] = new MassAbstractLine(BasePoint + VectorA, VectorB, true);
 					// The centre is base + (A+B)/2. Example: base (0,0), A=(4,0), B=(0,2) gives
 					// (2,1).
 					Shape.X = BasePoint.X + VectorA.X / 2f + VectorB.X / 2f;
