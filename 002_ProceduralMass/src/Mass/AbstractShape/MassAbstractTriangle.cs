@@ -97,16 +97,6 @@ namespace ProceduralMass.Mass.AbstractShape
             if (insideChanged) return;
             insideChanged = true;
 
-            //更新该抽象图形的Points和Lines
-            Points = new MassPoint[3];
-            Points[0] = BasePoint;
-            Points[1] = BasePoint + VectorA;
-            Points[2] = BasePoint + VectorB;
-            Lines = new MassAbstractLine[3];
-            Lines[0] = new MassAbstractLine(BasePoint, VectorA, true);
-            Lines[1] = new MassAbstractLine(BasePoint, VectorB, false);
-            Lines[2] = new MassAbstractLine(BasePoint + VectorA, VectorB - VectorA, true);
-
             if (Shape != null)
             {
                 //更新图形对应的传统形状shape
@@ -169,6 +159,16 @@ namespace ProceduralMass.Mass.AbstractShape
                         break;
                 }
             }
+            //更新该抽象图形的Points和Lines
+            Points = new MassPoint[3];
+            Points[0] = BasePoint;
+            Points[1] = BasePoint + VectorA;
+            Points[2] = BasePoint + VectorB;
+            Lines = new MassAbstractLine[3];
+            Lines[0] = new MassAbstractLine(BasePoint, VectorA, true);
+            Lines[1] = new MassAbstractLine(BasePoint, VectorB, false);
+            Lines[2] = new MassAbstractLine(BasePoint + VectorA, VectorB - VectorA, true);
+
             // Cleared only on normal exit; an exception above leaves the guard set and every later
             // update is ignored.
             insideChanged = false;
@@ -242,10 +242,10 @@ namespace ProceduralMass.Mass.AbstractShape
             if (Shape.GetLocked("X"))
             {
                 QuadraticConstraint con7 = new QuadraticConstraint(vars, true);
-                // Locked X pins Xv + (Xa + Xb)/2 to Shape.X, the midpoint of the two vector tips.
+                // Locked X pins the shape's X (Xv + Xa/2, or Xv for a right triangle) to Shape.X.
                 con7.Q[GetVar("Xv")] = 1;
-                con7.Q[GetVar("Xa")] = 0.5;
-                con7.Q[GetVar("Xb")] = 0.5;
+                con7.Q[GetVar("Xa")] = Shape.ShapeType == MassShapeType.RightTriangle ? 0 : 0.5;
+                con7.Q[GetVar("Xb")] = 0;
                 con7.R = -Shape.X;
                 con.Add(con7);
             }
@@ -253,8 +253,8 @@ namespace ProceduralMass.Mass.AbstractShape
             {
                 QuadraticConstraint con8 = new QuadraticConstraint(vars, true);
                 con8.Q[GetVar("Yv")] = 1;
-                con8.Q[GetVar("Ya")] = 0.5;
-                con8.Q[GetVar("Yb")] = 0.5;
+                con8.Q[GetVar("Ya")] = Shape.ShapeType == MassShapeType.RightTriangle ? 0 : 0.5;
+                con8.Q[GetVar("Yb")] = 0;
                 con8.R = -Shape.Y;
                 con.Add(con8);
             }
