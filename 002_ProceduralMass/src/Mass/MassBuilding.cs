@@ -95,7 +95,7 @@ namespace ProceduralMass.Mass
             {
                 // The image path is written relative to relativePath's URI, so Load can rebuild it
                 // against the same file's directory.
-                XmlIO.SetAttribute(root, xmlDoc, "Bitmap", new Uri(relativePath).MakeRelativeUri(new Uri(BitmapFilename)).ToString());
+                XmlIO.SetAttribute(root, xmlDoc, "Bitmap", Uri.UnescapeDataString(new Uri(relativePath).MakeRelativeUri(new Uri(BitmapFilename)).ToString()));
                 XmlIO.SetAttribute(root, xmlDoc, "BitmapX", BitmapPosition.X);
                 XmlIO.SetAttribute(root, xmlDoc, "BitmapY", BitmapPosition.Y);
                 XmlIO.SetAttribute(root, xmlDoc, "BitmapZoom", BitmapZoom);
@@ -253,9 +253,10 @@ namespace ProceduralMass.Mass
             uint idx = 0;
             foreach (var shape in Shapes)
             {
-                // Only shapes that are visible and shown write into the streams. The streams are
-                // sized for all shapes, so space for hidden shapes stays unwritten at the end.
-                if (VisualManager.GetStyle(shape.ID).Visible && VisualManager.GetStyle(shape.ID).Show)
+                // Only shapes that are visible and shown, or all shapes when ShowAllBuildings is set,
+                // write into the streams. The streams are sized for all shapes, so space for hidden
+                // shapes stays unwritten at the end.
+                if (VisualManager.ShowAllBuildings || (VisualManager.GetStyle(shape.ID).Visible && VisualManager.GetStyle(shape.ID).Show))
                 {
                     shape.Create3DRendering(vdsPos, vdsNormal, vdsCol, dsI, ref idx, dsLine);
                 }
@@ -474,7 +475,10 @@ namespace ProceduralMass.Mass
         {
             MassBuilding building = new MassBuilding();
             building.BitmapFilename = this.BitmapFilename;
-            building.Bitmap = this.Bitmap;
+            if (building.Bitmap == null && this.Bitmap != null)
+            {
+                building.Bitmap = new Bitmap(this.Bitmap);
+            }
             building.BitmapPosition = this.BitmapPosition;
             building.BitmapZoom = this.BitmapZoom;
             foreach (var shape in Shapes)
