@@ -185,9 +185,9 @@ namespace ProceduralMass.Mass.Shape
         {
             get 
             {
-                // Signed area of triangles (0,1,2) and (0,2,3). It is positive or negative
-                // depending on vertex winding.
-                return (-(Vertices[0].X - Vertices[1].X) * (Vertices[2].Y - Vertices[1].Y) + (Vertices[0].Y - Vertices[1].Y) * (Vertices[2].X - Vertices[1].X) +
+                // Area of triangles (0,1,2) and (0,2,3). The signed sum is made positive
+                // whatever the vertex winding.
+                return Math.Abs(-(Vertices[0].X - Vertices[1].X) * (Vertices[2].Y - Vertices[1].Y) + (Vertices[0].Y - Vertices[1].Y) * (Vertices[2].X - Vertices[1].X) +
                     (Vertices[0].X - Vertices[3].X) * (Vertices[2].Y - Vertices[3].Y) - (Vertices[0].Y - Vertices[3].Y) * (Vertices[2].X - Vertices[3].X))/2;
             }
         }
