@@ -43,7 +43,7 @@ namespace ProceduralMass.MassVariation
                 canvasDraw.Building = building;   // ビルの更新
 
                 // IDを再生成
-                MassShape.ResetID(building.Shapes.Max(s => s.ID));
+                if (building.Shapes.Count > 0) MassShape.ResetID(building.Shapes.Max(s => s.ID));
 
                 // 図形情報のリセット
                 selectedShapes.Clear();
