@@ -209,7 +209,7 @@ namespace ProceduralMass.MassVariation
             // The editor graph is reset first so a click with no matching graph edits nothing.
             canvasGraphEditor.Canvas = pcHierarchyGraph;
             canvasGraphEditor.Graph = null;
-            if (selectedTreeNodes.Count == 1)
+            if (selectedTreeNodes.Count == 1 && tree.Graphs != null)
             {
                 int depth = selectedTreeNodes[0].Depth;
                 if (depth == tree.RootNode.Height - 1)
