@@ -446,6 +446,9 @@ namespace ProceduralMass.MassVariation
                         }
                     }
 
+                    if (pcMass.Parent != null)
+                        pcMass.Parent.Controls.Remove(pcMass);
+                    sw1.SetContent(pcMass);
                     bmpCapture = new Bitmap(pcMass.Width, pcMass.Height);
                     VisualManager.Fill = true;
                     UpdateViewer();
