@@ -321,8 +321,8 @@ namespace ProceduralMass.MassVariation
 
         /// <summary>
         /// The second pass reuses ofdOpen.FileName and the areaRatios and thickness arrays filled
-        /// by a first-pass run, so one must run first. It expects the files _00_1.xml through
-        /// _09_1.xml, and a missing file throws.
+        /// by a first-pass run, so one must run first. It looks for the files _00_1.xml through
+        /// _09_1.xml and skips any that are missing.
         /// </summary>
         private void tsbCreateCity2_Click(object sender, EventArgs e)
         {
@@ -333,6 +333,10 @@ namespace ProceduralMass.MassVariation
 
             for (int i = 0; i < 10; i++)
             {
+                if (!File.Exists(Path.Combine(Path.GetDirectoryName(ofdOpen.FileName), Path.GetFileNameWithoutExtension(ofdOpen.FileName)) + "_" + i.ToString("00") + "_1.xml"))
+                {
+                    continue;
+                }
                 allBuildings.Clear();
                 XmlDocument doc2 = new XmlDocument();
                 doc2.XmlResolver = null;
