@@ -29,9 +29,9 @@ namespace ProceduralMass.Optimization
                 vectors[i] = new float[matrix.N];
                 for (int j = 0; j < matrix.N; j++)
                 {
-                    // This overload reads the result at row i, column j, the transpose of the
-                    // n-count overload. So vectors[i] here is row i of the returned matrix.
-                    vectors[i][j] = (float)(((MWNumericArray)res[0][i + 1, j + 1]).ToScalarDouble());
+                    // This overload reads the result the same way as the n-count overload. So
+                    // vectors[i] here is column i + 1 of the returned matrix.
+                    vectors[i][j] = (float)(((MWNumericArray)res[0][j + 1, i + 1]).ToScalarDouble());
                 }
                 values[i] = (float)(((MWNumericArray)res[1][i + 1]).ToScalarDouble());
             }
