@@ -85,6 +85,8 @@ namespace ProceduralMass.Utility.Geometry
 
             var coordX = new List<XYValue>();
             var coordY = new List<XYValue>();
+            var bucketX = new List<int>();
+            var bucketY = new List<int>();
             for (int i = 0; i < polygons.Length; i++)
             {
                 for (int j = 0; j < polygons[i].Length; j++)
@@ -99,24 +101,32 @@ namespace ProceduralMass.Utility.Geometry
                         if (Math.Abs(coordX[m].Value - targetPt.X) <= Common.Settings.NumericThreshold)
                         {
                             coordX[m].NewValue(targetPt.X);
+                            bucketX.Add(m);
                             find_in_coordx = true;
                             break;
                         }
                     }
                     if (!find_in_coordx)
+                    {
+                        bucketX.Add(coordX.Count);
                         coordX.Add(new XYValue(targetPt.X));
+                    }
                     var find_in_coordy = false;
                     for (int m = 0; m < coordY.Count; m++)
                     {
                         if (Math.Abs(coordY[m].Value - targetPt.Y) <= Common.Settings.NumericThreshold)
                         {
                             coordY[m].NewValue(targetPt.Y);
+                            bucketY.Add(m);
                             find_in_coordy = true;
                             break;
                         }
                     }
                     if (!find_in_coordy)
+                    {
+                        bucketY.Add(coordY.Count);
                         coordY.Add(new XYValue(targetPt.Y));
+                    }
                 }
             }
             for (int i = 0; i < coordX.Count; i++)
@@ -128,6 +138,7 @@ namespace ProceduralMass.Utility.Geometry
                 coordY[i].Integer();
             }
             var poly = new List<List<List<ClipperLib.IntPoint>>>();
+            var pointIndex = 0;
             for (int i = 0; i < polygons.Length; i++)
             {
                 var current_pol = new List<List<ClipperLib.IntPoint>>();
@@ -137,10 +148,9 @@ namespace ProceduralMass.Utility.Geometry
                     var temp_point = new ClipperLib.IntPoint();
                     for (int m = 0; m < coordX.Count; m++)
                     {
-                        // The bucket values have drifted to their means after the first pass, and
-                        // this test uses a strict comparison. A point may therefore match no
-                        // bucket and keep a coordinate of 0 from the default IntPoint.
-                        if (Math.Abs(coordX[m].Value - polygons[i][j].X) < Common.Settings.NumericThreshold)
+                        // The bucket values have drifted to their means after the first pass, so
+                        // each point takes the bucket it joined in the first pass.
+                        if (m == bucketX[pointIndex])
                         {
                             temp_point.X = coordX[m].IntValue;
                             break;
@@ -148,13 +158,14 @@ namespace ProceduralMass.Utility.Geometry
                     }
                     for (int m = 0; m < coordY.Count; m++)
                     {
-                        if (Math.Abs(coordY[m].Value - polygons[i][j].Y) < Common.Settings.NumericThreshold)
+                        if (m == bucketY[pointIndex])
                         {
                             temp_point.Y = coordY[m].IntValue;
                             break;
                         }
                     }
                     add_temp.Add(temp_point);
+                    pointIndex++;
                 }
                 current_pol.Add(add_temp);
                 poly.Add(current_pol);
