@@ -41,10 +41,15 @@ namespace ProceduralMass.Utility.Geometry
                 PointF q = shape1[(i + 1) % shape1.Length];
                 float dx = q.X - p.X;
                 float dy = q.Y - p.Y;
-                PointF t = shape1[(i + 2) % shape1.Length];
-                // The side on which the next vertex lies marks the inner side of edge p→q. It is
+                float side = 0;
+                for (int k = 2; k < shape1.Length && side == 0; k++)
+                {
+                    PointF t = shape1[(i + k) % shape1.Length];
+                    side = -(t.X - p.X) * dy + (t.Y - p.Y) * dx;
+                }
+                // The side on which the first later vertex off the edge line lies marks the inner side of edge p→q. It is
                 // used instead of relying on CCW order, and a degenerate edge gives false.
-                bool sign = -(t.X - p.X) * dy + (t.Y - p.Y) * dx > 0;
+                bool sign = side > 0;
 
                 bool separable = true;
 
@@ -75,8 +80,13 @@ namespace ProceduralMass.Utility.Geometry
                 PointF q = shape2[(i + 1) % shape2.Length];
                 float dx = q.X - p.X;
                 float dy = q.Y - p.Y;
-                PointF t = shape2[(i + 2) % shape2.Length];
-                bool sign = -(t.X - p.X) * dy + (t.Y - p.Y) * dx > 0;
+                float side = 0;
+                for (int k = 2; k < shape2.Length && side == 0; k++)
+                {
+                    PointF t = shape2[(i + k) % shape2.Length];
+                    side = -(t.X - p.X) * dy + (t.Y - p.Y) * dx;
+                }
+                bool sign = side > 0;
 
                 bool separable = true;
 
@@ -116,6 +126,11 @@ namespace ProceduralMass.Utility.Geometry
                 float dx = q.X - p.X;
                 float dy = q.Y - p.Y;
 
+                // A vertex strictly inside the circle means they intersect.
+                float ex = center1.X - p.X;
+                float ey = center1.Y - p.Y;
+                if (ex * ex + ey * ey < radius1 * radius1) return true;
+
                 // Distance between the center of the circle and the line
                 float lenl = (float)Math.Sqrt(dx * dx + dy * dy);
                 // This is the perpendicular distance from the centre to the infinite line through
@@ -139,8 +154,8 @@ namespace ProceduralMass.Utility.Geometry
                 return true;
             }
 
-            // Only edges are tested. A circle lying wholly inside the polygon, or a polygon lying
-            // wholly inside the circle, returns false.
+            // Only edges and vertices are tested. A circle lying wholly inside the polygon
+            // returns false.
             return false;
         }
 
