@@ -30,14 +30,13 @@ namespace ProceduralMass.Utility
 
         /// <summary>
         /// Deep-copies the child structure but shares the same Value objects. Children are added
-        /// directly to ChildNodes, so their Parent, PrevNode and NextNode stay unset and the copy
-        /// has no sibling links.
+        /// through Add, so their Parent, PrevNode and NextNode are set as in any other tree.
         /// </summary>
         public Tree(Tree<TNode> tree)
         {
             foreach (Tree<TNode> child in tree.ChildNodes)
             {
-                this.ChildNodes.Add(new Tree<TNode>(child));
+                this.Add(new Tree<TNode>(child));
             }
             this.Value = tree.Value;
         }
