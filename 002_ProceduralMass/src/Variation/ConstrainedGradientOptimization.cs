@@ -254,7 +254,7 @@ namespace ProceduralMass.Variation {
         }
         /// <summary>
         /// Each step pulls both sizes toward 99% of their current values while keeping position.
-        /// The QP keeps the result feasible. Solver flags are not checked here.
+        /// The QP keeps the result feasible. A failed or infeasible solve keeps the previous x.
         /// </summary>
         public void OptimizeShrink() {
             for (int i = 0; i < StepCount; i++) {
@@ -286,6 +286,9 @@ namespace ProceduralMass.Variation {
                         baseqp.Objective.Q[(k << 2) | 3] = -(x[(k << 2) | 3] * 0.99) * 2;
                     }
                     var results = baseqp.Solve(x);
+                    if (baseqp.Flag != 1 && (baseqp.Flag != 0 || !baseqp.TestSatisfy(results))) {
+                        results = x;
+                    }
                     for (int k = 0; k < b.Shapes.Count; k++) {
                         var ms = b.Shapes[k] as MassRectangle;
                         ms.X = (float)results[k << 2];
