@@ -336,8 +336,8 @@ namespace ProceduralMass.Variation.EnergyItems
         }
         /// <summary>
         /// Draws a fresh random proposal from the state saved before the last Calculate, used after
-        /// that call's change was rejected. It dereferences oldOverlappedPos, so it needs an
-        /// earlier Calculate call that reached the anchor search, or that list is null.
+        /// that call's change was rejected. Without an earlier Calculate call that reached the
+        /// anchor search, oldOverlappedPos is null and no operation is proposed.
         /// </summary>
         public override void ReProposal(MassBuilding building, Parcel parcel,
                                         out SimulatedAnnealing.SpecialOperation operation, float[] weights)
@@ -347,7 +347,7 @@ namespace ProceduralMass.Variation.EnergyItems
             newOverlappedPos = oldOverlappedPos;
             newE = oldE;
 
-	        if( newOverlappedPos.Count > 0 )
+	        if( newOverlappedPos != null && newOverlappedPos.Count > 0 )
 	        {
                 operation = new SimulatedAnnealing.SpecialOperation();
 	            operation.OP = 0;
