@@ -225,7 +225,7 @@ namespace ProceduralMass.Variation.EnergyItems
                             {
                                 operation.Size.Height = newMaxLength;
                             }
-                            operation.Position = new PointF(originalPoint.X + sign * operation.Size.Height / 2, originalPoint.Y - operation.Size.Width / 2);
+                            operation.Position = new PointF(originalPoint.X - operation.Size.Width / 2, originalPoint.Y + sign * operation.Size.Height / 2);
                             break;
                         case 2:
                             if (SA.sizeMin < newMaxLength && SA.sizeMax > newMaxLength)
@@ -239,7 +239,7 @@ namespace ProceduralMass.Variation.EnergyItems
                             {
                                 operation.Size.Height = newMaxLength;
                             }
-                            operation.Position = new PointF(originalPoint.X - sign * operation.Size.Height / 2, originalPoint.Y + operation.Size.Width / 2);
+                            operation.Position = new PointF(originalPoint.X + operation.Size.Width / 2, originalPoint.Y - sign * operation.Size.Height / 2);
                             break;
                     }
                 }
@@ -414,7 +414,7 @@ namespace ProceduralMass.Variation.EnergyItems
                             {
                                 operation.Size.Height = newMaxLength;
                             }
-                            operation.Position = new PointF(originalPoint.X + sign * operation.Size.Height / 2, originalPoint.Y - operation.Size.Width / 2);
+                            operation.Position = new PointF(originalPoint.X - operation.Size.Width / 2, originalPoint.Y + sign * operation.Size.Height / 2);
                             break;
                         case 2:
                             if (SA.sizeMin < newMaxLength && SA.sizeMax > newMaxLength)
@@ -428,7 +428,7 @@ namespace ProceduralMass.Variation.EnergyItems
                             {
                                 operation.Size.Height = newMaxLength;
                             }
-                            operation.Position = new PointF(originalPoint.X - sign * operation.Size.Height / 2, originalPoint.Y + operation.Size.Width / 2);
+                            operation.Position = new PointF(originalPoint.X + operation.Size.Width / 2, originalPoint.Y - sign * operation.Size.Height / 2);
                             break;
                     }
                 }
