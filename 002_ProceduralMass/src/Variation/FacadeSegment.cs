@@ -107,8 +107,8 @@ namespace ProceduralMass.Variation
 
                         int start = -1;
                         int end = -1;
-                        // Only the first run of consecutive floors is kept; floors above a gap
-                        // after it are not part of this piece.
+                        // Only the first run of consecutive floors is kept in the buffer; runs
+                        // above a gap after it are added as separate facades.
                         for (int j = 0; j < hasFacade.Length; j++)
                         {
                             if (hasFacade[j] && start == -1)
@@ -126,6 +126,20 @@ namespace ProceduralMass.Variation
                                 GetPoint(facadeLineGroup.Key, facadeLine.Key, poses[i].Item1),
                                 GetPoint(facadeLineGroup.Key, facadeLine.Key, poses[i + 1].Item1),
                                 start, end, poses[i].Item2, poses[i + 1].Item2);
+
+                            for (int s = end + 1; s < hasFacade.Length; s++)
+                            {
+                                if (!hasFacade[s])
+                                    continue;
+                                int e = s;
+                                while (e + 1 < hasFacade.Length && hasFacade[e + 1])
+                                    e++;
+                                Facades.Add(new MassFacade(
+                                    GetPoint(facadeLineGroup.Key, facadeLine.Key, poses[i].Item1),
+                                    GetPoint(facadeLineGroup.Key, facadeLine.Key, poses[i + 1].Item1),
+                                    s, e, poses[i].Item2, poses[i + 1].Item2));
+                                s = e;
+                            }
                         }
                     }
 
