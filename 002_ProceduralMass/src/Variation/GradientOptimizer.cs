@@ -441,10 +441,10 @@ namespace ProceduralMass.Variation
                 coeff[1] = 0;
                 // Example: with rotation 0, corner 2 gets x = X + S1/2 and y = Y + S2/2.
                 coeff[2] = dir1 * cosine / 2;
-                coeff[3] = -dir1 * sine / 2;
+                coeff[3] = -dir2 * sine / 2;
                 coeff[4] = 0;
                 coeff[5] = 1;
-                coeff[6] = dir2 * sine / 2;
+                coeff[6] = dir1 * sine / 2;
                 coeff[7] = dir2 * cosine / 2;
             }
             return coeff;
