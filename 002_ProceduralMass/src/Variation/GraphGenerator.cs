@@ -389,7 +389,7 @@ namespace ProceduralMass.Variation
                 // When the gap before this edge is not continual, its range starts where the
                 // previous one ended. The neighbouring original edges then meet on the same
                 // sub-vertex.
-                if ((i > 0 && sgv.Value.EdgeContinual[i - 1] == ShapeVertex.ContinualEnum.False) || sgv.Value.EdgeContinual.Last() == ShapeVertex.ContinualEnum.False)
+                if ((i > 0 && sgv.Value.EdgeContinual[i - 1] == ShapeVertex.ContinualEnum.False) || (i == 0 && sgv.Value.EdgeContinual.Last() == ShapeVertex.ContinualEnum.False))
                 {
                     if (i > 0)
                     {
