@@ -34,11 +34,13 @@ namespace ProceduralMass.Variation
                                     // found gets the range; the search stops there.
                                     if (MassLine.IsOverlapped(ml, onl, out bool same))
                                     {
-                                        // The range is mirrored because the matching edge is taken
-                                        // to run the other way: a cover of 0.2 to 0.5 here becomes
-                                        // 0.5 to 0.8 there. Dictionary.Add throws if edge l of
-                                        // that parcel already has an entry.
-                                        Parcels[m].NeighborPos.Add(l, new Tuple<float, float>(1f-res.Item2, 1f - res.Item1));
+                                        // The range is mirrored when the matching edge runs the
+                                        // other way: a cover of 0.2 to 0.5 here becomes 0.5 to 0.8
+                                        // there. An entry already recorded for edge l is kept.
+                                        if (!Parcels[m].NeighborPos.ContainsKey(l))
+                                        {
+                                            Parcels[m].NeighborPos.Add(l, same ? new Tuple<float, float>(res.Item1, res.Item2) : new Tuple<float, float>(1f-res.Item2, 1f - res.Item1));
+                                        }
                                         bFind = true;
                                         break;
                                     }
