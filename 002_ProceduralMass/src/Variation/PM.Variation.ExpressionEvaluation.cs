@@ -628,7 +628,7 @@ namespace ProceduralMass.Variation
                     x.Expression.Q[0] = 1;
                     x.Expression.Q[1] = 0;
                     x.Expression.Q[2] = signX * cos / 2;
-                    x.Expression.Q[3] = -signX * sin / 2;
+                    x.Expression.Q[3] = -signY * sin / 2;
                     x.Expression.R = pt.X - (x.Expression.Q[0] * r.X + x.Expression.Q[1] * r.Y + x.Expression.Q[2] * r.Size1 + x.Expression.Q[3] * r.Size2);
 
                     // A residual below the threshold is snapped to 0, so a corner that sits
@@ -640,7 +640,7 @@ namespace ProceduralMass.Variation
 
                     y.Expression.Q[0] = 0;
                     y.Expression.Q[1] = 1;
-                    y.Expression.Q[2] = signY * sin / 2;
+                    y.Expression.Q[2] = signX * sin / 2;
                     y.Expression.Q[3] = signY * cos / 2;
                     y.Expression.R = pt.Y - (y.Expression.Q[0] * r.X + y.Expression.Q[1] * r.Y + y.Expression.Q[2] * r.Size1 + y.Expression.Q[3] * r.Size2);
 
