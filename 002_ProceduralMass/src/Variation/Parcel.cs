@@ -97,6 +97,10 @@ namespace ProceduralMass.Variation {
                 XmlIO.SetAttribute(newNode, xmlDoc, "IsStreet", IsStreets[i]);
             }
 
+            if (Park) {
+                XmlIO.SetAttribute(xmlNode, xmlDoc, "Park", true);
+            }
+
             if (ConstructionLines != null) {
                 XmlNode newNode = xmlNode.AppendChild(xmlDoc.CreateElement("Construction"));
                 for (int i = 0; i < ConstructionLines.Count; i++) {
@@ -177,9 +181,9 @@ namespace ProceduralMass.Variation {
                         if (child.Name == "Vertex") {
                             PointF p = new PointF(XmlIO.GetAttributeFloat(child, "X"), XmlIO.GetAttributeFloat(child, "Y"));
                             parcel.HoleLines.Add(new MassLine(p, p));
+                            // i advances only for Vertex children.
+                            i++;
                         }
-                        // i advances for every child, not only Vertex children.
-                        i++;
                     }
                     int end = i;
                     // This chains the edges within one hole only, then closes that hole back to
@@ -187,7 +191,9 @@ namespace ProceduralMass.Variation {
                     for (int j = start; j < end - 1; j++) {
                         parcel.HoleLines[j].Point2 = parcel.HoleLines[j + 1].Point1;
                     }
-                    parcel.HoleLines[end - 1].Point2 = parcel.HoleLines[start].Point1;
+                    if (end > start) {
+                        parcel.HoleLines[end - 1].Point2 = parcel.HoleLines[start].Point1;
+                    }
                 }
             }
 
@@ -434,8 +440,8 @@ namespace ProceduralMass.Variation {
         }
 
         public PointF Center() {
-            // This returns the plain sums of the vertex coordinates.
-            return new PointF(Lines.Sum(l => l.Point1.X), Lines.Sum(l => l.Point1.Y));
+            // This returns the average of the vertex coordinates.
+            return new PointF(Lines.Sum(l => l.Point1.X) / Lines.Count, Lines.Sum(l => l.Point1.Y) / Lines.Count);
         }
     }
 }
