@@ -111,7 +111,7 @@ namespace ProceduralMass.Variation
             // With a single block there are no shared edges or overlaps, so only the size
             // constraints are kept.
             if (_building.Shapes.Count <= 1)
-                return;
+                goto ConvertConstraints;
 
             List<int> floors = new List<int>();
             // By default only the ground-floor outline is aligned. AllFloors adds one pass for
@@ -448,6 +448,7 @@ namespace ProceduralMass.Variation
 
             // Inequalities get MinimalSize as their margin. Equalities keep their own right-hand
             // side.
+            ConvertConstraints:
             for (int i = 0; i < QP.Constraints.Count; i++)
             {
                 LinearConstraint ln = QP.Constraints[i];
@@ -550,7 +551,7 @@ namespace ProceduralMass.Variation
             }
 
             if (!li.SameDir)
-                for (int i = 0; i < 1; i++)
+                for (int i = 0; i < 4; i++)
                     coef[i] = -coef[i];
             return coef;
         }
@@ -595,7 +596,7 @@ namespace ProceduralMass.Variation
             }
 
             if (!li.SameDir)
-                for (int i = 0; i < 1; i++)
+                for (int i = 0; i < 4; i++)
                     coef[i] = -coef[i];
             return coef;
         }
