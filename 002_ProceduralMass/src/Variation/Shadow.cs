@@ -185,7 +185,7 @@ namespace ProceduralMass.Variation
             Vector3 d = new Vector3(v1.Y - v2.Y, v2.X - v1.X, 0);
             d.Z = (float)(Math.Sqrt(d.X * d.X + d.Y * d.Y) * Math.Tan(angle));
             MassVector oneFloor = new MassVector(d.X / d.Z * this.Building.Shapes[0].Height / this.Building.Shapes[0].Floors, d.Y / d.Z * this.Building.Shapes[0].Height / this.Building.Shapes[0].Floors);
-            float rat0 = new MassVector(this.LightDirection.X / this.LightDirection.Z, this.LightDirection.Y / this.LightDirection.Z).Length;
+            float rat0 = new MassVector(d.X / d.Z, d.Y / d.Z).Length;
             float angle0 = (float)Math.Atan2(d.Y, d.X);
 
             float height = (floor - lastFloor) * this.Building.Shapes[0].Height / this.Building.Shapes[0].Floors;
