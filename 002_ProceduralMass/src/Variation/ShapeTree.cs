@@ -167,7 +167,7 @@ namespace ProceduralMass.Variation
             }
             foreach (ShapeTreeNode node in toRemoveNodes)
             {
-                (node.Parent as ShapeTreeNode).Remove(node);
+                if (node != RootNode) (node.Parent as ShapeTreeNode).Remove(node);
             }
         }
 
