@@ -197,27 +197,30 @@ namespace ProceduralMass.Variation
                 }
             }
 
-            // Unlike the base part, there is no empty-list guard here. A sample with no block
-            // above BaseMaxFloor floors makes Average throw InvalidOperationException.
-            xAvgTower = listX.Average();
-            xVarTower = listX.Sum(x => (x - xAvgTower) * (x - xAvgTower)) / listX.Count;
-            xMaxTower = listX.Max();
-            xMinTower = listX.Min();
+            // As in the base part, tower statistics are updated only when the sample has at
+            // least one block above BaseMaxFloor floors.
+            if (listFloor.Count > 0)
+            {
+                xAvgTower = listX.Average();
+                xVarTower = listX.Sum(x => (x - xAvgTower) * (x - xAvgTower)) / listX.Count;
+                xMaxTower = listX.Max();
+                xMinTower = listX.Min();
 
-            yAvgTower = listY.Average();
-            yVarTower = listY.Sum(y => (y - yAvgTower) * (y - yAvgTower)) / listY.Count;
-            yMaxTower = listY.Max();
-            yMinTower = listY.Min();
+                yAvgTower = listY.Average();
+                yVarTower = listY.Sum(y => (y - yAvgTower) * (y - yAvgTower)) / listY.Count;
+                yMaxTower = listY.Max();
+                yMinTower = listY.Min();
 
-            sizeAvgTower = listSize.Average();
-            sizeVarTower = listSize.Sum(s => (s - sizeAvgTower) * (s - sizeAvgTower)) / listSize.Count;
-            sizeMaxTower = listSize.Max();
-            sizeMinTower = listSize.Min();
+                sizeAvgTower = listSize.Average();
+                sizeVarTower = listSize.Sum(s => (s - sizeAvgTower) * (s - sizeAvgTower)) / listSize.Count;
+                sizeMaxTower = listSize.Max();
+                sizeMinTower = listSize.Min();
 
-            fAvgTower = (float)listFloor.Average();
-            fVarTower = listFloor.Sum(f => (f - fAvgTower) * (f - fAvgTower)) / listFloor.Count;
-            fMaxTower = listFloor.Max();
-            fMinTower = listFloor.Min();
+                fAvgTower = (float)listFloor.Average();
+                fVarTower = listFloor.Sum(f => (f - fAvgTower) * (f - fAvgTower)) / listFloor.Count;
+                fMaxTower = listFloor.Max();
+                fMinTower = listFloor.Min();
+            }
             #endregion
 
             // The storey height comes from the first sample shape only, and every generated
