@@ -100,7 +100,7 @@ namespace ProceduralMass.Variation.VariationItems {
 				for (int j = i; j < PSM.N; j++) {
 					// Second derivative of the quotient A / D, negated. Only the upper triangle is
 					// filled because the matrix is symmetric.
-					PSM[i, j] = -((psma[i, j] * ba0_pl - ba * (psma0[i, j] + psmp[i, j] * h)) * ba0_pl - (cga[i] * cga0_pl[j] + cga[j] * cga0_pl[i]) * ba0_pl + 2 * ba * cga0_pl[i] * cga0_pl[j]) / (ba0_pl * ba0_pl * ba0_pl);
+					PSM[i, j] = -((psma[i, j] * ba0_pl - ba * (psma0[i, j] + psmp[i, j] * h)) * ba0_pl - (cga[i] * cga0_pl[j] + cga[j] * cga0_pl[i]) * ba0_pl + 2 * ba * cga0_pl[i] * cga0_pl[j]) / (ba0_pl * ba0_pl * ba0_pl) * h;
 				}
 			}
 
