@@ -49,6 +49,7 @@ namespace ProceduralMass.Variation.VariationItems
             for (int i = 0; i < N; i++)
             {
                 ShadowActual[i] = new Dictionary<float, Tuple<PointF[][], bool[]>>();
+                QuadraticExpression engB = new QuadraticExpression(0);
 
                 // accumulate inner shadow
                 Dictionary<int, ShadowExpression> ses = new Dictionary<int, ShadowExpression>();
@@ -95,10 +96,10 @@ namespace ProceduralMass.Variation.VariationItems
                         }
 
                         var ne = ses[innerShadow.Floor].Area(innerShadow, actualShadow);
-                        eng = eng + ne * (double)innerShadow.Ratio;
+                        engB = engB + ne * (double)innerShadow.Ratio;
                     }
                     // Normalizes by this building's total area; a zero TotalArea divides by zero.
-                    eng /= (double)TotalArea[i];
+                    eng = eng + engB / (double)TotalArea[i];
                 }
             }
             // Averages over buildings to match CalCurrentValue, which returns area / N.
