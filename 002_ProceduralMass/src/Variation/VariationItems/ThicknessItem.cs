@@ -362,7 +362,7 @@ namespace ProceduralMass.Variation.VariationItems
                   break;
                 case 1:
                   ans.Add(IntersectLine(lastPoint, currPoint, dir, l1));
-                  ans.Add(currPoint.X * (float)Math.Cos(dir) + currPoint.Y * (float)Math.Sin(dir));
+                  ans.Add(lastPoint.X * (float)Math.Cos(dir) + lastPoint.Y * (float)Math.Sin(dir));
                   break;
                 case 2:
                   ans.Add(IntersectLine(lastPoint, currPoint, dir, l1));
@@ -378,7 +378,7 @@ namespace ProceduralMass.Variation.VariationItems
                   break;
                 case -1:
                   ans.Add(IntersectLine(lastPoint, currPoint, dir, l2));
-                  ans.Add(currPoint.X * (float)Math.Cos(dir) + currPoint.Y * (float)Math.Sin(dir));
+                  ans.Add(lastPoint.X * (float)Math.Cos(dir) + lastPoint.Y * (float)Math.Sin(dir));
                   break;
                 case -2:
                   ans.Add(IntersectLine(lastPoint, currPoint, dir, l1));
