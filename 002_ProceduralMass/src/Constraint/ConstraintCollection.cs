@@ -95,15 +95,14 @@ namespace ProceduralMass.Constraint
         /// <summary>
         /// The Symmetry constraints whose mirror axis is a line of axisShape, or for a four-sided
         /// axisShape the midline parallel to its line 0 or 1, and under which an element of shape1
-        /// now mirrors the element of the same kind of shape2. The last line is left out as an
-        /// axis: SymmetryConstraint names axis line i by the points i and i + 1.
+        /// now mirrors the element of the same kind of shape2.
         /// </summary>
         public List<VariableConstraint> FindNewVariableConstraint(MassShape shape1, MassShape shape2, MassShape axisShape)
         {
             List<VariableConstraint> candidates = new List<VariableConstraint>();
             List<MassLine> lines0 = axisShape.GetLines();
             List<Tuple<int, bool, MassLine>> axes = new List<Tuple<int, bool, MassLine>>();
-            for (int k = 0; k < lines0.Count - 1; k++)
+            for (int k = 0; k < lines0.Count; k++)
             {
                 axes.Add(Tuple.Create(k, false, lines0[k]));
             }
