@@ -84,6 +84,11 @@ namespace ProceduralMass.Tests
             var group = loaded[1].Vertices.First(v => !v.Value.IsTerminal);
             Assert.Equal(loaded[2].Vertices.Take(2).Select(v => v.Value), group.Value.ChildVertices);
             Assert.Same(loaded[2].Edges.Last().Value, group.IncidentEdges.Single().Value.ChildEdges.Single());
+
+            // A building without shapes gives a tree without nodes.
+            var empty = new ShapeTree(new MassBuilding());
+            empty.Initialize();
+            Assert.Empty(empty.RootNode);
         }
 
         [Fact]
@@ -172,6 +177,10 @@ namespace ProceduralMass.Tests
             var mirrored = cc.FindNewVariableConstraint(m[0], m[2], m[1]);
             Assert.Contains(mirrored, c => c is SymmetryConstraint s && s.Element12Type == ElementType.ShapeCenterPoint && s.MoveLine0ToCenter);
             Assert.All(mirrored, c => Assert.True(HoldsNow(c, m)));
+            // Square 0 mirrors onto square 1 across the left side of square 1, its last line.
+            var acrossLast = cc.FindNewVariableConstraint(m[0], m[1], m[1]);
+            Assert.Contains(acrossLast, c => c is SymmetryConstraint s && s.Line0Index == 3 && !s.MoveLine0ToCenter);
+            Assert.All(acrossLast, c => Assert.True(HoldsNow(c, m)));
 
             cc.VariableConstraints.Add(found.OfType<SameSizeConstraint>().First());
             var doc = new XmlDocument();

@@ -15,11 +15,11 @@ namespace ProceduralMass.Tests
 {
     public class VariationEngineTests
     {
-        internal static Parcel RectParcel(float w, float h)
+        internal static Parcel RectParcel(float w, float h, float x = 0, float y = 0)
         {
             var doc = new XmlDocument();
-            doc.LoadXml(string.Format("<Parcel><Vertex X=\"0\" Y=\"0\" IsStreet=\"true\"/><Vertex X=\"{0}\" Y=\"0\" IsStreet=\"true\"/>" +
-                "<Vertex X=\"{0}\" Y=\"{1}\" IsStreet=\"false\"/><Vertex X=\"0\" Y=\"{1}\" IsStreet=\"false\"/></Parcel>", w, h));
+            doc.LoadXml(string.Format("<Parcel><Vertex X=\"{2}\" Y=\"{3}\" IsStreet=\"true\"/><Vertex X=\"{0}\" Y=\"{3}\" IsStreet=\"true\"/>" +
+                "<Vertex X=\"{0}\" Y=\"{1}\" IsStreet=\"false\"/><Vertex X=\"{2}\" Y=\"{1}\" IsStreet=\"false\"/></Parcel>", x + w, y + h, x, y));
             return Parcel.Load(doc.DocumentElement);
         }
 
@@ -102,6 +102,8 @@ namespace ProceduralMass.Tests
             Assert.NotNull(hb);
             Assert.Equal(2, hb.Shapes.Count(s => s.Floors <= high.BaseMaxFloor));
             Assert.Equal(1, hb.Shapes.Count(s => s.Floors > high.BaseMaxFloor));
+            // A sample without a tower is taken too.
+            high.SetSample(Sample(), parcel);
 
             var time = new SimulatedAnnealingTime { StopTime = 300 };
             Seed(time, 5);
@@ -153,6 +155,17 @@ namespace ProceduralMass.Tests
             Assert.Equal(1, op.Index);
             Assert.Equal(1.28894f, op.Size.Width, 4);
             Assert.Equal(1.04932f, op.Size.Height, 4);
+        }
+
+        [Fact]
+        public void TimeLapseKeepsTheFirstNeighbourRangeOfAnEdgeThatTwoParcelsBorder()
+        {
+            // Parcels 1 and 2 stand side by side on the top edge of parcel 0.
+            var nm = new NeighborManager { Parcels = new List<Parcel> { RectParcel(6, 3), RectParcel(3, 3, 0, 3), RectParcel(3, 3, 3, 3) } };
+            nm.AddResult(1, Building(Rect(0, 3, 2, 4)));
+            nm.AddResult(2, Building(Rect(4, 3, 6, 4)));
+            Assert.Equal(new[] { 2 }, nm.Parcels[0].NeighborPos.Keys);
+            Assert.Equal(1f / 3, nm.Parcels[0].NeighborPos[2].Item1, 4);
         }
 
         [Fact]

@@ -152,6 +152,12 @@ namespace ProceduralMass.Tests
                 w.Click("tsbCreateCity0", parcelFile, parcelFile, sample);
                 targets();
 
+                // The first pass wrote the set _00_1 alone, and the second pass takes that one.
+                Params(w, "0");
+                w.Click("tsbCreateCity2");
+                AssertSame(built, WindowGenerationTests.LoadSet(Path.Combine(dir, "city_00_2.xml")).Single());
+                Assert.False(File.Exists(Path.Combine(dir, "city_01_2.xml")));
+
                 // The second pass optimises the sets _00_1 to _09_1; the first pass wrote _00_1.
                 for (int i = 1; i < 10; i++)
                     File.Copy(Path.Combine(dir, "city_00_1.xml"), Path.Combine(dir, "city_0" + i + "_1.xml"));

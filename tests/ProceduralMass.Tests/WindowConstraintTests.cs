@@ -67,6 +67,12 @@ namespace ProceduralMass.Tests
                 var parallel = Assert.IsType<ParallelConstraint>(items.Items[0]);
                 items.SelectedIndex = 0;
                 Part<Button>(box, "btnAdd").PerformClick();
+                // Square 0 as the axis: the mirror candidates follow the ones left.
+                WindowDriver.ClickNode(list.Nodes[0]);
+                Part<Button>(box, "btnSymmetry").PerformClick();
+                Part<ComboBox>(box, "cbbType").SelectedIndex = 6;
+                Assert.NotEmpty(items.Items);
+                Assert.All(items.Items.Cast<object>(), c => Assert.IsType<SymmetryConstraint>(c));
                 Part<Button>(box, "btnFinish").PerformClick();
                 Part<ComboBox>(box, "cbbType").SelectedIndex = 0;
                 var collection = w.Get<ConstraintCollection>("constraintCollection");

@@ -51,6 +51,11 @@ namespace ProceduralMass.Tests
                 w.Click("tsbSave", file);
                 w.Click("tsbNew");
                 Assert.Empty(Shapes(w));
+                // A design without shapes opens as an empty one.
+                string empty = Path.Combine(Path.GetDirectoryName(file), "pm_window_empty.xml");
+                w.Click("tsbSave", empty);
+                w.Click("tsbOpen", empty);
+                Assert.Empty(Shapes(w));
 
                 w.Click("tsbOpen", file);
                 Assert.Equal(types.ToArray(), Shapes(w).Select(s => s.ShapeType).ToArray());

@@ -196,6 +196,14 @@ namespace ProceduralMass.Tests
                 w.Click("tsbResizeRef");
                 WindowDriver.Drag(canvas, 0, 0, 0, 1);
                 Assert.Equal(0.5, building.BitmapPosition.Y, 2);
+
+                // With no shape chosen and point snapping on, the image still moves.
+                w.Click("tsbNew");
+                w.Click("tsbImportRef", image);
+                w.Click("tsmiSnapPoint");
+                w.Click("tsbResizeRef");
+                WindowDriver.Drag(canvas, 0, 0, 1, 0);
+                Assert.Equal(0, w.Get<MassBuilding>("building").BitmapPosition.X, 2);
             }
         }
 
