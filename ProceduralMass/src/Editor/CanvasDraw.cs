@@ -140,12 +140,12 @@ namespace ProceduralMass.Editor
                                 PointF apt2 = apt;
                                 if (distanceX1 > Math.Abs(apt2.X - pt.X))
                                 {
-                                    distanceX1 = (float)Math.Abs(apt2.X - pt.X);
+                                    distanceX1 = Math.Abs(apt2.X - pt.X);
                                     newpt.X = apt2.X;
                                 }
                                 if (distanceX > Math.Abs(apt2.Y - pt.Y))
                                 {
-                                    distanceX = (float)Math.Abs(apt2.Y - pt.Y);
+                                    distanceX = Math.Abs(apt2.Y - pt.Y);
                                     newpt.Y = apt2.Y;
                                 }
                             }

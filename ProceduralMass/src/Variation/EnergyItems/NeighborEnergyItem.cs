@@ -113,7 +113,7 @@ namespace ProceduralMass.Variation.EnergyItems
                 // true means a new block is added to fill it.
                 if (lines.Count == 0)
                 {
-                    float maxLength = ((Tuple<float, float>)line.Value).Item2 - ((Tuple<float, float>)line.Value).Item1;
+                    float maxLength = line.Value.Item2 - line.Value.Item1;
                     if (maxLength > newMaxLength)
                     {
                         newMaxLength = maxLength;
@@ -131,15 +131,15 @@ namespace ProceduralMass.Variation.EnergyItems
                     // starting at 0.3 and a segment running 0.1 to 0.5, the part from 0.1 to 0.3
                     // counts as 0.2. These parts set newMaxOp false, which means an existing shape
                     // is resized.
-                    if (pos[i] < ((Tuple<float, float>)line.Value).Item1 - Settings.NumericThreshold)
+                    if (pos[i] < line.Value.Item1 - Settings.NumericThreshold)
                     {
-                        float maxLength = Math.Min(((Tuple<float, float>)line.Value).Item1, pos[i + 1]) - pos[i];
+                        float maxLength = Math.Min(line.Value.Item1, pos[i + 1]) - pos[i];
                         if (maxLength > newMaxLength)
                         {
                             newMaxLength = maxLength;
                             newMaxIdx = line.Key;
                             newMaxP1 = pos[i];
-                            newMaxP2 = Math.Min(((Tuple<float, float>)line.Value).Item1, pos[i + 1]);
+                            newMaxP2 = Math.Min(line.Value.Item1, pos[i + 1]);
                             newMaxOp = false;
                         }
                         e += maxLength;
@@ -149,14 +149,14 @@ namespace ProceduralMass.Variation.EnergyItems
                 {
                     // The same check at the range end: a segment running 0.6 to 0.9 with the range
                     // ending at 0.8 counts 0.1 beyond the end.
-                    if (pos[i] > ((Tuple<float, float>)line.Value).Item2 + Settings.NumericThreshold)
+                    if (pos[i] > line.Value.Item2 + Settings.NumericThreshold)
                     {
-                        float maxLength = pos[i] - Math.Max(((Tuple<float, float>)line.Value).Item2, pos[i - 1]);
+                        float maxLength = pos[i] - Math.Max(line.Value.Item2, pos[i - 1]);
                         if (maxLength > newMaxLength)
                         {
                             newMaxLength = maxLength;
                             newMaxIdx = line.Key;
-                            newMaxP1 = Math.Max(((Tuple<float, float>)line.Value).Item2, pos[i - 1]);
+                            newMaxP1 = Math.Max(line.Value.Item2, pos[i - 1]);
                             newMaxP2 = pos[i];
                             newMaxOp = false;
                         }
@@ -172,15 +172,15 @@ namespace ProceduralMass.Variation.EnergyItems
                 {
                     float pos2 = (i + 1 < pos.Count) ? pos[i + 1] : 1;
                     float pos1 = (i >= 0) ? pos[i] : 0;
-                    if (pos2 > ((Tuple<float, float>)line.Value).Item1 + Settings.NumericThreshold && pos1 < ((Tuple<float, float>)line.Value).Item2 - Settings.NumericThreshold)
+                    if (pos2 > line.Value.Item1 + Settings.NumericThreshold && pos1 < line.Value.Item2 - Settings.NumericThreshold)
                     {
-                        float maxLength = Math.Min(((Tuple<float, float>)line.Value).Item2, pos2) - Math.Max(((Tuple<float, float>)line.Value).Item1, pos1);
+                        float maxLength = Math.Min(line.Value.Item2, pos2) - Math.Max(line.Value.Item1, pos1);
                         if (maxLength > newMaxLength)
                         {
                             newMaxLength = maxLength;
                             newMaxIdx = line.Key;
-                            newMaxP1 = Math.Max(((Tuple<float, float>)line.Value).Item1, pos1);
-                            newMaxP2 = Math.Min(((Tuple<float, float>)line.Value).Item2, pos2);
+                            newMaxP1 = Math.Max(line.Value.Item1, pos1);
+                            newMaxP2 = Math.Min(line.Value.Item2, pos2);
                             newMaxOp = true;
                         }
                         e += maxLength;
