@@ -34,6 +34,15 @@ namespace ProceduralMass.Constraint
         public bool MoveLine0ToCenter { get; set; }
 
         /// <summary>
+        /// The variable key of the second end of line Line0Index, vertex Line0Index + 1, which
+        /// wraps to vertex 0 after the last line.
+        /// </summary>
+        private int Line0EndVertexKey
+        {
+            get { return -((Line0Index + 1) % Shape0.GetLines().Count) - 1; }
+        }
+
+        /// <summary>
         /// Shapes are written by ID and looked up again on load, so the IDs must be unique within
         /// the building. Shape0 must not be null here.
         /// </summary>
@@ -232,10 +241,8 @@ namespace ProceduralMass.Constraint
             {
                 AddValueString(ret, "Xv", Shape0, -Line0Index - 1);
                 AddValueString(ret, "Yv", Shape0, -Line0Index - 1);
-                // The second endpoint of line Line0Index is vertex Line0Index+1, wrapping to
-                // vertex 0 after the last line.
-                AddValueString(ret, "Xv", Shape0, -((Line0Index + 1) % Shape0.GetLines().Count) - 1);
-                AddValueString(ret, "Yv", Shape0, -((Line0Index + 1) % Shape0.GetLines().Count) - 1);
+                AddValueString(ret, "Xv", Shape0, Line0EndVertexKey);
+                AddValueString(ret, "Yv", Shape0, Line0EndVertexKey);
             }
             return ret;
         }
@@ -339,11 +346,10 @@ namespace ProceduralMass.Constraint
                 AddMatrixValue(qc2.P, "Y", Shape1, Element12Type, Element1Index, "Y", Shape1, Element12Type, Element1Index, 1);
                 AddMatrixValue(qc2.P, "X", Shape2, Element12Type, Element2Index, "X", Shape2, Element12Type, Element2Index, -1);
                 AddMatrixValue(qc2.P, "Y", Shape2, Element12Type, Element2Index, "Y", Shape2, Element12Type, Element2Index, -1);
-                int line0End = -((Line0Index + 1) % Shape0.GetLines().Count) - 1;
-                AddMatrixValue(qc2.P, "Xv", Shape0, line0End, "X", Shape1, Element12Type, Element1Index, -2);
-                AddMatrixValue(qc2.P, "Yv", Shape0, line0End, "Y", Shape1, Element12Type, Element1Index, -2);
-                AddMatrixValue(qc2.P, "Xv", Shape0, line0End, "X", Shape2, Element12Type, Element2Index, 2);
-                AddMatrixValue(qc2.P, "Yv", Shape0, line0End, "Y", Shape2, Element12Type, Element2Index, 2);
+                AddMatrixValue(qc2.P, "Xv", Shape0, Line0EndVertexKey, "X", Shape1, Element12Type, Element1Index, -2);
+                AddMatrixValue(qc2.P, "Yv", Shape0, Line0EndVertexKey, "Y", Shape1, Element12Type, Element1Index, -2);
+                AddMatrixValue(qc2.P, "Xv", Shape0, Line0EndVertexKey, "X", Shape2, Element12Type, Element2Index, 2);
+                AddMatrixValue(qc2.P, "Yv", Shape0, Line0EndVertexKey, "Y", Shape2, Element12Type, Element2Index, 2);
                 ret.Add(qc2);
             }
 

@@ -333,18 +333,19 @@ namespace ProceduralMass.MassVariation
 
             for (int i = 0; i < 10; i++)
             {
-                if (!File.Exists(Path.Combine(Path.GetDirectoryName(ofdOpen.FileName), Path.GetFileNameWithoutExtension(ofdOpen.FileName)) + "_" + i.ToString("00") + "_1.xml"))
+                string firstPassFile = Path.Combine(Path.GetDirectoryName(ofdOpen.FileName), Path.GetFileNameWithoutExtension(ofdOpen.FileName)) + "_" + i.ToString("00") + "_1.xml";
+                if (!File.Exists(firstPassFile))
                 {
                     continue;
                 }
                 allBuildings.Clear();
                 XmlDocument doc2 = new XmlDocument();
                 doc2.XmlResolver = null;
-                doc2.Load(Path.Combine(Path.GetDirectoryName(ofdOpen.FileName), Path.GetFileNameWithoutExtension(ofdOpen.FileName)) + "_" + i.ToString("00") + "_1.xml");
+                doc2.Load(firstPassFile);
                 XmlNode node2 = doc2.DocumentElement;
                 foreach (XmlNode child in node2.ChildNodes)
                 {
-                    allBuildings.Add(MassBuilding.Load(child, Path.Combine(Path.GetDirectoryName(ofdOpen.FileName), Path.GetFileNameWithoutExtension(ofdOpen.FileName)) + "_" + i.ToString("00") + "_1.xml"));
+                    allBuildings.Add(MassBuilding.Load(child, firstPassFile));
                 }
 
                 // The optimizer uses the parcels field, which may hold more entries than the

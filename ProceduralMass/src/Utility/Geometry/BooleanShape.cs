@@ -146,24 +146,10 @@ namespace ProceduralMass.Utility.Geometry
                 for (int j = 0; j < polygons[i].Length; j++)
                 {
                     var temp_point = new ClipperLib.IntPoint();
-                    for (int m = 0; m < coordX.Count; m++)
-                    {
-                        // The bucket values have drifted to their means after the first pass, so
-                        // each point takes the bucket it joined in the first pass.
-                        if (m == bucketX[pointIndex])
-                        {
-                            temp_point.X = coordX[m].IntValue;
-                            break;
-                        }
-                    }
-                    for (int m = 0; m < coordY.Count; m++)
-                    {
-                        if (m == bucketY[pointIndex])
-                        {
-                            temp_point.Y = coordY[m].IntValue;
-                            break;
-                        }
-                    }
+                    // The bucket values have drifted to their means after the first pass, so each
+                    // point takes the bucket it joined in the first pass.
+                    temp_point.X = coordX[bucketX[pointIndex]].IntValue;
+                    temp_point.Y = coordY[bucketY[pointIndex]].IntValue;
                     add_temp.Add(temp_point);
                     pointIndex++;
                 }

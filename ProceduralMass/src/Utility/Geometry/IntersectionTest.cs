@@ -41,15 +41,9 @@ namespace ProceduralMass.Utility.Geometry
                 PointF q = shape1[(i + 1) % shape1.Length];
                 float dx = q.X - p.X;
                 float dy = q.Y - p.Y;
-                float side = 0;
-                for (int k = 2; k < shape1.Length && side == 0; k++)
-                {
-                    PointF t = shape1[(i + k) % shape1.Length];
-                    side = -(t.X - p.X) * dy + (t.Y - p.Y) * dx;
-                }
                 // The side on which the first later vertex off the edge line lies marks the inner side of edge p→q. It is
                 // used instead of relying on CCW order, and a degenerate edge gives false.
-                bool sign = side > 0;
+                bool sign = InnerSide(shape1, i, dx, dy) > 0;
 
                 bool separable = true;
 
@@ -80,13 +74,7 @@ namespace ProceduralMass.Utility.Geometry
                 PointF q = shape2[(i + 1) % shape2.Length];
                 float dx = q.X - p.X;
                 float dy = q.Y - p.Y;
-                float side = 0;
-                for (int k = 2; k < shape2.Length && side == 0; k++)
-                {
-                    PointF t = shape2[(i + k) % shape2.Length];
-                    side = -(t.X - p.X) * dy + (t.Y - p.Y) * dx;
-                }
-                bool sign = side > 0;
+                bool sign = InnerSide(shape2, i, dx, dy) > 0;
 
                 bool separable = true;
 
@@ -110,6 +98,22 @@ namespace ProceduralMass.Utility.Geometry
 
             // No separating line found. They are intersecting.
             return true;
+        }
+
+        /// <summary>
+        /// The cross product that tells on which side of edge i, of direction (dx, dy), the first
+        /// later vertex off the edge's line lies; 0 when every vertex is on that line.
+        /// </summary>
+        private static float InnerSide(PointF[] shape, int i, float dx, float dy)
+        {
+            PointF p = shape[i];
+            float side = 0;
+            for (int k = 2; k < shape.Length && side == 0; k++)
+            {
+                PointF t = shape[(i + k) % shape.Length];
+                side = -(t.X - p.X) * dy + (t.Y - p.Y) * dx;
+            }
+            return side;
         }
 
         /// <summary>
