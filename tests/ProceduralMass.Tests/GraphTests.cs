@@ -61,6 +61,18 @@ namespace ProceduralMass.Tests
             var loaded = ShapeGraph.LoadHierarchy(doc.DocumentElement, building).Single();
             Assert.Equal(Describe(graph), Describe(loaded));
             Assert.Same(building.Shapes[1], loaded.Vertices.First(v => v.Value.ID == 1).Value.Shape);
+
+            // A side site taken out before the last, or put back at the front, leaves each site
+            // numbered by its slot, and the vertex saves and loads with the sites it has.
+            var sites = graph.Vertices.First(v => v.Value.ID == 3).Value.Sites;
+            Assert.True(sites.Remove(1));
+            Assert.Equal(new[] { 0, 1, 2 }, sites.Select(site => site.Index));
+            doc = new XmlDocument();
+            doc.AppendChild(graph.SaveHierarchy(doc));
+            loaded = ShapeGraph.LoadHierarchy(doc.DocumentElement, building).Single();
+            Assert.Equal(3, loaded.Vertices.First(v => v.Value.ID == 3).Value.Sites.Count);
+            sites.Insert(0);
+            Assert.Equal(new[] { 0, 1, 2, 3 }, sites.Select(site => site.Index));
         }
 
         [Fact]

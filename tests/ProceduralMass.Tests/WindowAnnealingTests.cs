@@ -134,6 +134,22 @@ namespace ProceduralMass.Tests
                 Assert.NotEqual(File.ReadAllBytes(Path.Combine(dir, "run_00_TopView.png")), File.ReadAllBytes(Path.Combine(dir, "run_01_TopView.png")));
                 using (var bmp = new Bitmap(Path.Combine(dir, "run_99_3D.png")))
                     Assert.True(bmp.Width > 1);
+
+                // Each parcel is built to the target of its own Config: the second one aims at a
+                // smaller coverage than the first one's, the sample's 6 / 12.
+                var doc = new XmlDocument();
+                doc.Load(parcelFile);
+                doc.DocumentElement.AppendChild(doc.DocumentElement.FirstChild.Clone());
+                string[] targets = { "0.5", "0.4" };
+                for (int i = 0; i < 2; i++)
+                    doc.DocumentElement.ChildNodes[i].AppendChild(doc.CreateElement("Config")).InnerXml =
+                        "<Energy Name=\"Area\" Weight=\"1\" /><TargetArea Value=\"" + targets[i] + "\" />";
+                string twoParcels = Path.Combine(dir, "parcels2.xml");
+                doc.Save(twoParcels);
+                w.Click("tsbSimulatedAnnealing", twoParcels, Path.Combine(dir, "two.xml"));
+                Assert.Equal(0.4f, w.Get<AreaEnergyItem>("aei").Ratio);
+                for (int i = 0; i < 100; i++)
+                    Assert.InRange(Energy(sa, WindowGenerationTests.LoadSet(Path.Combine(dir, "two_" + i.ToString("00") + ".xml"))[1], parcel), 0, 0.05f);
                 w.Click("tsbAllBuildings");
                 w.Click("tsbShowParcel");
                 Assert.False(VisualManager.ShowAllBuildings || VisualManager.ShowParcel);

@@ -177,8 +177,9 @@ namespace ProceduralMass.Tests
         /// <summary>
         /// Enters the text in the property grid's row with the given label, as its text box commits
         /// it (Mono's grid entries take it through SetValue(object, out string)).
+        /// Returns the row.
         /// </summary>
-        public static void EditProperty(PropertyGrid grid, string label, object text)
+        public static GridItem EditProperty(PropertyGrid grid, string label, object text)
         {
             GridItem item = grid.SelectedGridItem;
             while (item.Parent != null)
@@ -187,6 +188,7 @@ namespace ProceduralMass.Tests
             item.GetType().GetMethod("SetValue", new[] { typeof(object), typeof(string).MakeByRefType() })
                 .Invoke(item, new object[] { text, null });
             Application.DoEvents();
+            return item;
         }
 
         private static GridItem FindItem(GridItem parent, string label)

@@ -217,18 +217,23 @@ namespace ProceduralMass.Tests
                 w.Click("tsmiAddRectangle");
                 var rect = (MassRectangle)Shapes(w)[0];
 
-                // Degrees in the grid, radians in the shape; the edit is taken as an undo step.
-                WindowDriver.EditProperty(grid, "Rotation", "30");
-                Assert.Equal(Math.PI / 6, rect.Rotation, 4);
-                Assert.Equal(Math.PI / 6, w.Get<MassBuilding>("undoBuilding").Shapes[0].Rotation, 4);
-                WindowDriver.EditProperty(grid, "Size1", "2.5");
-                Assert.Equal(2.5f, rect.Size1);
-                Assert.Equal(2.5f, ((MassRectangle)w.Get<MassBuilding>("undoBuilding").Shapes[0]).Size1);
-
                 WindowDriver.SelectPropertyTab(grid, typeof(LockedPropertyTab));
                 WindowDriver.EditProperty(grid, "Rotation", "True");
                 Assert.True(rect.GetLocked("Rotation"));
                 Assert.False(rect.GetLocked("X"));
+                WindowDriver.SelectPropertyTab(grid, typeof(PropertyGrid).Assembly.GetType("System.Windows.Forms.PropertyGridInternal.PropertiesTab"));
+
+                // Degrees in the grid, radians in the shape; an edit is an undo step.
+                WindowDriver.EditProperty(grid, "Rotation", "30");
+                Assert.Equal(Math.PI / 6, rect.Rotation, 4);
+                GridItem size = WindowDriver.EditProperty(grid, "Size1", "2.5");
+                Assert.Equal(2.5f, rect.Size1);
+                // The step holds the value from before the edit, which .NET's grid reports with
+                // the change (Mono's grid reports the new value there).
+                WindowDriver.Raise(grid, "OnPropertyValueChanged", new PropertyValueChangedEventArgs(size, 1f));
+                w.Click("tsbUndo");
+                Assert.Equal(1, ((MassRectangle)Shapes(w)[0]).Size1);
+                Assert.Equal(Math.PI / 6, Shapes(w)[0].Rotation, 4);
             }
         }
 

@@ -384,7 +384,13 @@ namespace ProceduralMass.MassVariation
             if (undoBuilding != null) undoBuilding.Dispose();
 
             // キャッシュ生成
+            // The grid raises this after writing the new value, so the edited shapes of the
+            // snapshot get the old value back; the grid reports none (null) for values that
+            // several selected shapes did not share.
             undoBuilding = building.Clone() as MassBuilding;
+            if (e.OldValue != null)
+                foreach (MassShape shape in pgShape.SelectedObjects.OfType<MassShape>())
+                    e.ChangedItem.PropertyDescriptor.SetValue(undoBuilding.Shapes[building.Shapes.IndexOf(shape)], e.OldValue);
 
             // 更新
             UpdateViewer();

@@ -302,11 +302,11 @@ namespace ProceduralMass.MassVariation {
 
 
 						sa.SetSample(building, pr);
-						if (parcels[0].ConfigNode != null) {
-							System.Xml.XmlNode xn = parcels[0].ConfigNode.SelectSingleNode("TargetArea");
+						if (pr.ConfigNode != null) {
+							System.Xml.XmlNode xn = pr.ConfigNode.SelectSingleNode("TargetArea");
 							if (xn != null)
 								aei.Ratio = Utility.XmlIO.GetAttributeFloat(xn, "Value");
-							xn = parcels[0].ConfigNode.SelectSingleNode("Thickness");
+							xn = pr.ConfigNode.SelectSingleNode("Thickness");
 							if (xn != null) {
 								tei.Min = Utility.XmlIO.GetAttributeFloat(xn, "Min");
 								tei.Max = Utility.XmlIO.GetAttributeFloat(xn, "Max");

@@ -62,7 +62,10 @@ namespace ProceduralMass.Variation
             // Shifts entries up by one from the insert point; the & 3 below wraps indices round
             // the four slots, so index 0 links back to slot 3.
             for (i = 2; i >= index; i--)
+            {
                 _sites[i + 1] = _sites[i];
+                _sites[i + 1].Index = i + 1;
+            }
             _sites[index] = result;
             pos = index - 1;
             result.Next = _sites[(++index) & 3];
@@ -84,7 +87,10 @@ namespace ProceduralMass.Variation
                 return false;
             if (_sites[index].Edges.Count > 0) return false;
             for (int i = index; i < 3; i++)
+            {
                 _sites[i] = _sites[i + 1];
+                _sites[i].Index = i;
+            }
             _sites[3] = null;
             // After removing the first or last, slot 2 becomes the last of three, so it links to
             // slot 0 to close the ring.

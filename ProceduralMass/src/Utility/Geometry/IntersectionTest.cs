@@ -123,6 +123,7 @@ namespace ProceduralMass.Utility.Geometry
         /// </summary>
         public static bool IntersectionCircleConvexPolygon(PointF center1, float radius1, PointF[] shape2)
         {
+            bool centerInside = true;
             for (int i = 0; i < shape2.Length; i++)
             {
                 PointF p = shape2[i];
@@ -134,6 +135,8 @@ namespace ProceduralMass.Utility.Geometry
                 float ex = center1.X - p.X;
                 float ey = center1.Y - p.Y;
                 if (ex * ex + ey * ey < radius1 * radius1) return true;
+                // The centre is inside while it lies on the inner side of every edge.
+                if ((-ex * dy + ey * dx) * InnerSide(shape2, i, dx, dy) <= 0) centerInside = false;
 
                 // Distance between the center of the circle and the line
                 float lenl = (float)Math.Sqrt(dx * dx + dy * dy);
@@ -158,9 +161,9 @@ namespace ProceduralMass.Utility.Geometry
                 return true;
             }
 
-            // Only edges and vertices are tested. A circle lying wholly inside the polygon
-            // returns false.
-            return false;
+            // No edge or vertex is within the circle: they intersect only when the circle lies
+            // wholly inside the polygon.
+            return centerInside;
         }
 
         #endregion
